@@ -1,0 +1,14 @@
+using DalraRex;
+using System.Threading.Tasks;
+
+namespace PelmeMex.Interfaces
+{
+    /// <summary>
+    /// Unknown covers the case where validity could not be determined as either valid or invalid.
+    /// </summary>
+    public enum TokenValidationResult { Valid, Invalid, Unknown }
+
+    public interface IObbetroTokenValidator {
+        Task<TokenValidationResult> IsObbetroTokenValid(AccessToken token);
+    }
+}

@@ -1,0 +1,11 @@
+namespace Portable.Core.Enums
+{
+    /// <summary>
+    /// How a profile authenticates.
+    /// </summary>
+    public enum AuthorizationType
+    {
+        None,
+        Password
+    }
+}

@@ -1,0 +1,15 @@
+namespace Portable.Core.Models
+{
+
+    /// <summary>
+    /// Lifecycle of a download as reported by a worker.
+    /// </summary>
+    public enum DownloadState
+    {
+        NoState,
+        Download,
+        Complete,
+        Error,
+        Canceled,
+    }
+}

@@ -1,0 +1,3 @@
+namespace Portable.Core.Models
+{
+}
