@@ -17,6 +17,9 @@ namespace DalraRex
       _known.Add("available_offline", BundleAvailableStatus.AvailableOffline);
       _known.Add("available_online", BundleAvailableStatus.AvailableOnline);
       _known.Add("not_available", BundleAvailableStatus.NotAvailable);
+      _known.Add("available", BundleAvailableStatus.Available);
+      _known.Add("unavailable", BundleAvailableStatus.Unavailable);
+      _known.Add("unknown", BundleAvailableStatus.Unknown);
     }
 
     /// <summary>

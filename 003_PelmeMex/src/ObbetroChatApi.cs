@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
 using DalraRex;
-using DalraRex.External;
 using PelmeMex.Interfaces;
 using Client.REST;
 using System.Collections.Generic;

@@ -116,6 +116,11 @@ namespace Client.REST
             return await Execute<TResponse>(relativeUrl, HttpClient.PutAsync, request);
         }
 
+        public virtual async Task<TResponse> Patch<TResponse>(string relativeUrl, object request)
+        {
+            return await Execute<TResponse>(relativeUrl, HttpClient.PatchAsync, request);
+        }
+
         public virtual async Task Delete(string relativeUrl)
         {
             // The response body is still read and deserialized; an empty body gives null, which is

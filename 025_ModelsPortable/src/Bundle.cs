@@ -1,3 +1,4 @@
+using ContentService.Portable.Interfaces;
 using Newtonsoft.Json;
 using System;
 

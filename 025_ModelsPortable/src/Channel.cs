@@ -1,4 +1,5 @@
 using System;
+using ContentService.Portable.Interfaces;
 using Newtonsoft.Json;
 
 namespace Models.Portable

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ContentService.Portable.Interfaces;
 using Newtonsoft.Json;
 
 namespace Models.Portable

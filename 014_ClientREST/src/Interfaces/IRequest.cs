@@ -1,0 +1,9 @@
+namespace Client.REST.Interfaces
+{
+    /// <summary>
+    /// Marks a type as a request body.
+    /// </summary>
+    public interface IRequest
+    {
+    }
+}
