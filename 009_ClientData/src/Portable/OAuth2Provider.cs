@@ -55,7 +55,7 @@ namespace Client.Data.Portable
             // With no redirect given, the app's default entrance address is used.
             var redirectUrl = redirectUri == null ? UriHelper.EntranceUri : redirectUri.ToString();
 
-            return ObbetroApi.Router.OAuth(redirectUrl, request);
+            return ObbetroApi.Router.OAuth(redirectUrl, request, false, null);
         }
 
         public AuthCodeUriParseResult TryParseCodeUri(string uri)

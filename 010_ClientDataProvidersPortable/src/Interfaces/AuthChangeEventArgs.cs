@@ -4,6 +4,10 @@ namespace Client.DataProviders.Portable.Interfaces
 {
     public class AuthChangeEventArgs : EventArgs
     {
+        public AuthChangeEventArgs(bool authorized) : this(authorized, null, null, null)
+        {
+        }
+
         /// <summary>
         /// The argument order differs from the assignment order. Callers must pass the flag first,
         /// then account, token and name.

@@ -7,6 +7,10 @@ namespace Client.DataProviders.Portable.Interfaces
     /// </summary>
     public class AuthChangingEventArgs : EventArgs
     {
+        public AuthChangingEventArgs(bool authorizing) : this(authorizing, null, null, null)
+        {
+        }
+
         /// <summary>
         /// The parameter order matches AuthChangeEventArgs, so both events can be raised from the
         /// same values.

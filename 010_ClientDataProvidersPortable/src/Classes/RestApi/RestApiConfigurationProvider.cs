@@ -1,9 +1,7 @@
 using System;
 using System.Threading.Tasks;
-using Client.Core.Exceptions;
 using Client.DataProviders.Portable.Interfaces;
 using Client.REST.Interfaces;
-using Portable.Core.Exceptions;
 using Portable.Core.Models;
 using Portable.Logger.Interfaces;
 

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Client.AppServices.Portable.Interfaces;
-using Client.REST.Extensions;
 using Client.REST.Interfaces;
 using Portable.Core.Models;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using DalraRex;
 using Client.DataProviders.Portable.Interfaces;
-using Client.REST.Extensions;
 using Client.REST.Interfaces;
 
 namespace Client.DataProviders.Portable.Classes.RestApi

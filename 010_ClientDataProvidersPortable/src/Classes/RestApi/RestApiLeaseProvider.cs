@@ -3,7 +3,7 @@ namespace Client.DataProviders.Portable.Classes.RestApi
     using DalraRex;
     using Client.DataProviders.Portable.Interfaces;
     using Client.REST.Interfaces;
-    using Portable.Core.Models;
+    using global::Portable.Core.Models;
     using System.Collections.Generic;
     using System.Threading.Tasks;
 
