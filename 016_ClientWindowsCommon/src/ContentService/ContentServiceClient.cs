@@ -53,7 +53,7 @@ namespace Client.Windows.Common.ContentService
             {
                 ServiceUri = ContentServiceClient.ServiceUrl
             };
-            IInternalHttpResponseValidator validator = new DataProviders.Portable.Classes.RestApi.InternalHttpResponseValidator();
+            IInternalHttpResponseValidator validator = new global::Client.DataProviders.Portable.Classes.RestApi.InternalHttpResponseValidator();
             var restService = new RestService(settings, validator);
             
             _currentAccount = new AccountInfo();

@@ -5,7 +5,6 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using Client.Core.Objects.Services;
 using Client.Windows.Common.Services;
 using Newtonsoft.Json;
 

@@ -1,4 +1,3 @@
-using Client.Core.Portable.Interfaces.ViewModels;
 using System.Threading.Tasks;
 using System;
 

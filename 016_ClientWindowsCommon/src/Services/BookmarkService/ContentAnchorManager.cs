@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using DalraRex;
 using Client.DataProviders.Portable.Interfaces;
-using Client.Statistics.Portable;
+using Client.Windows.Common.ContentService;
 using Nito.AsyncEx;
 using Portable.Logger;
 

@@ -1,4 +1,3 @@
-using Client.Common.Services;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 

@@ -1,4 +1,3 @@
-using Client.Common.Services;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,4 @@
 using DalraRex;
-using Client.Common.Services;
-using Client.Common.Services.ChatService;
 using Client.Windows.Common.Services.BookmarkService;
 using System;
 using System.Threading.Tasks;

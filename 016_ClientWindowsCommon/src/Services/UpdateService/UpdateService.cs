@@ -1,16 +1,11 @@
 using PelmeMex;
 using PelmeMex.Interfaces;
-using Client.Common.Services;
-using Client.DataProviders.ResourceProvider;
 using System;
 using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using PelmeMex.Exceptions;
-using Client.Data.Obbetro;
 using Nito.AsyncEx;
-using VersionModel;
 
 namespace Client.Windows.Common.Services.UpdateService
 {

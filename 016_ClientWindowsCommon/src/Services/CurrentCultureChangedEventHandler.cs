@@ -1,0 +1,4 @@
+namespace Client.Windows.Common.Services
+{
+    public delegate void CurrentCultureChangedEventHandler(object sender, CurrentCultureChangedEventArgs e);
+}
