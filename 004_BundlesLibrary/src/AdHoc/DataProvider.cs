@@ -369,8 +369,7 @@ namespace BundlesLibrary.AdHoc
 		/// <returns>Задача, позволяющая отследить процесс добавления записи в пакет.</returns>
 		public override Task<IEntryInformation> AppendEntryAsync(string entryPath, CancellationToken cancellationToken, IProgress<IOperationProgressDescription> progress)
 		{
-			Monitor.Enter(_syncRoot);
-			return _dataProvider.AppendEntryAsync(entryPath, cancellationToken, progress).ContinueWith(t => { Monitor.Exit(_syncRoot); return t; }).Unwrap();
+			return Task.Run(() => { lock (_syncRoot) return _dataProvider.AppendEntryAsync(entryPath, cancellationToken, progress).GetAwaiter().GetResult(); });
 		}
 
 		/// <summary>
@@ -382,8 +381,7 @@ namespace BundlesLibrary.AdHoc
 		/// <returns>Задача, позволяющая отследить процесс удаления записи из пакета.</returns>
 		public override Task DeleteEntryAsync(IEntryInformation entryInformation, CancellationToken cancellationToken, IProgress<IOperationProgressDescription> progress)
 		{
-			Monitor.Enter(_syncRoot);
-			return _dataProvider.DeleteEntryAsync(entryInformation, cancellationToken, progress).ContinueWith(t => { Monitor.Exit(_syncRoot); return t; }).Unwrap();
+			return Task.Run(() => { lock (_syncRoot) _dataProvider.DeleteEntryAsync(entryInformation, cancellationToken, progress).GetAwaiter().GetResult(); });
 		}
 
 		/// <summary>
@@ -396,8 +394,7 @@ namespace BundlesLibrary.AdHoc
 		/// <returns>Задача, позволяющая отследить процесс установки аттрибута пакета.</returns>
 		public override Task SetBundleAttrubuteAsync(BundleAttribute bundleAttribute, byte[] attribute, CancellationToken cancellationToken, IProgress<ITransferProgressDescription> progress)
 		{
-			Monitor.Enter(_syncRoot);
-			return _dataProvider.SetBundleAttrubuteAsync(bundleAttribute, attribute, cancellationToken, progress).ContinueWith(t => { Monitor.Exit(_syncRoot); return t; }).Unwrap();
+			return Task.Run(() => { lock (_syncRoot) _dataProvider.SetBundleAttrubuteAsync(bundleAttribute, attribute, cancellationToken, progress).GetAwaiter().GetResult(); });
 		}
 
 		/// <summary>
@@ -409,8 +406,7 @@ namespace BundlesLibrary.AdHoc
 		/// <returns>Задача, позволяющая отследить процесс получения аттрибута пакета.</returns>
 		public override Task<byte[]> GetBundleAttributeAsync(BundleAttribute bundleAttribute, CancellationToken cancellationToken, IProgress<ITransferProgressDescription> progress)
 		{
-			Monitor.Enter(_syncRoot);
-			return _dataProvider.GetBundleAttributeAsync(bundleAttribute, cancellationToken, progress).ContinueWith(t => { Monitor.Exit(_syncRoot); return t; }).Unwrap();
+			return Task.Run(() => { lock (_syncRoot) return _dataProvider.GetBundleAttributeAsync(bundleAttribute, cancellationToken, progress).GetAwaiter().GetResult(); });
 		}
 
 		/// <summary>
@@ -423,8 +419,7 @@ namespace BundlesLibrary.AdHoc
 		/// <returns>Задача, позволяющая отследить процесс получения аттрибута записи пакета.</returns>
 		public override Task SetEntryAttributesAsync(IEntryInformation entryInformation, byte[] attrubute, CancellationToken cancellationToken, IProgress<ITransferProgressDescription> progress)
 		{
-			Monitor.Enter(_syncRoot);
-			return _dataProvider.SetEntryAttributesAsync(entryInformation, attrubute, cancellationToken, progress).ContinueWith(t => { Monitor.Exit(_syncRoot); return t; }).Unwrap();
+			return Task.Run(() => { lock (_syncRoot) _dataProvider.SetEntryAttributesAsync(entryInformation, attrubute, cancellationToken, progress).GetAwaiter().GetResult(); });
 		}
 
 		/// <summary>
@@ -436,8 +431,7 @@ namespace BundlesLibrary.AdHoc
 		/// <returns>Задача, позволяющая отследить процесс установки аттрибута записи пакета.</returns>
 		public override Task<byte[]> GetEntryAttributesAsync(IEntryInformation entryInformation, CancellationToken cancellationToken, IProgress<ITransferProgressDescription> progress)
 		{
-			Monitor.Enter(_syncRoot);
-			return _dataProvider.GetEntryAttributesAsync(entryInformation, cancellationToken, progress).ContinueWith(t => { Monitor.Exit(_syncRoot); return t; }).Unwrap();
+			return Task.Run(() => { lock (_syncRoot) return _dataProvider.GetEntryAttributesAsync(entryInformation, cancellationToken, progress).GetAwaiter().GetResult(); });
 		}
 
 		/// <summary>

@@ -862,8 +862,12 @@ namespace BundlesLibrary.IO
 			using (var cryptographyManager = new CryptographyManager(_cryptKeyForPath, needDecryptPath ? CryptographyManager.Mode.WithCryptography : CryptographyManager.Mode.WithoutCryptography, Encoding.Default))
 			{
 				// Skip runs before the validity filter, so from counts raw slots, including
-				// invalid ones. Take limits only matching slots.
+				// invalid ones. Take limits only matching slots. rawIndex follows the slot being
+				// handled, so its stream offset can be found in the table chain.
+				long tableStartBlockOffset = seekable.DataBlockOffset;
+				int rawIndex = -1;
 				var entryInformationEnumerable = EnumerateEntryDescription(seekable, countEntryInformation)
+					.Select(t => { rawIndex++; return t; })
 					.Skip(from)
 					.Where(t => IsCorrect(_dataSource, t) && (searchPredicate == null || searchPredicate(t)))
 					.Take(countEntryInformation ?? Int32.MaxValue)
@@ -883,7 +887,8 @@ namespace BundlesLibrary.IO
 						}
 					}
 
-					var entryInformation = new EntryInformation(tableEntryStructure, seekable.PreviousStreamDataOffset, path);
+					GetForwardOffset(rawIndex * (long)TableEntryStructure.SizeOf, BlockGetBundleBlockSeekInfoFor(_blockCollection, tableStartBlockOffset), out _, out _, out long slotStreamOffset);
+					var entryInformation = new EntryInformation(tableEntryStructure, slotStreamOffset, path);
 					entryInformationList.Add(entryInformation);
 
 					if (!cancellationToken.IsCancellationRequested && progress != null)
@@ -914,7 +919,7 @@ namespace BundlesLibrary.IO
 				return 0;
 			}
 
-			// toRead is the smaller of the buffer size and count when both are given. It stays -1
+			// toRead is the smaller of the buffer room after bufferOffset and count when both are given. It stays -1
 			// when neither is given, and then the whole chain is read into a growing stream.
 			long toRead = -1;
 			bool haveBuffer = buffer != null;
@@ -922,7 +927,7 @@ namespace BundlesLibrary.IO
 			bool readAll = true;
 			if (haveBuffer && needRead)
 			{
-				toRead = Math.Min(buffer.Length, count.Value);
+				toRead = Math.Min(buffer.Length - bufferOffset, count.Value);
 			}
 			else if (needRead)
 			{
@@ -954,7 +959,7 @@ namespace BundlesLibrary.IO
 				{
 					// A fixed-size read presizes the stream, so the end condition below can
 					// compare Position with Length.
-					memoryStream.SetLength(leftBytesToRead);
+					memoryStream.SetLength(bufferOffset + leftBytesToRead);
 				}
 				memoryStream.Seek(bufferOffset, SeekOrigin.Begin);
 
@@ -2361,8 +2366,7 @@ namespace BundlesLibrary.IO
 			}
 
 			/// <summary>
-			/// Records where the last block read or write began. ReadEntryInformation takes the
-			/// entry slot offset from here.
+			/// Records where the last block read or write began.
 			/// </summary>
 			public void SetPrevious(long previousBlockOffset, long previousDataOffset, long previousDataOffsetInBlock, long previousStreamDataOffset)
 			{
