@@ -22,6 +22,7 @@ namespace Pelteno.ContainerManager.DataEncoders
         {
             CryptoModeCbc = 1,
             CryptoModeEcb = 2,
+            CBC = CryptoModeCbc,
         }
 
         [DllImport("CryptoLib")]
@@ -41,6 +42,10 @@ namespace Pelteno.ContainerManager.DataEncoders
         private readonly byte[] _lastBlock;
         private int _lastBlockUsed;
         private bool _usePadding;
+
+        public AESCipher(byte[] key, CryptoMode mode) : this(key, mode, false, false)
+        {
+        }
 
         public AESCipher(byte[] key, CryptoMode mode, bool encode, bool usePadding)
         {

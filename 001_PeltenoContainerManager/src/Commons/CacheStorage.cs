@@ -1,0 +1,9 @@
+namespace Pelteno.Commons.Storages
+{
+    public interface CacheStorage
+    {
+        bool IsExist(string id);
+
+        byte[] Get(string id);
+    }
+}

@@ -1,0 +1,9 @@
+namespace ContainerManager.Commons
+{
+    public interface Signable
+    {
+        void writeSignature(byte[] signature);
+
+        byte[] readSignature();
+    }
+}
