@@ -101,6 +101,16 @@ namespace Client.Core.Portable.Helpers
             return Path.Combine(BundleUriForService(catalogId), filePath);
         }
 
+        public static string AggBundleUri(string catalogId, string filePath)
+        {
+            return string.Format("{0}/{1}", BundleUriForService(catalogId), filePath);
+        }
+
+        public static string AggZipBundleUri(string path, string filePath)
+        {
+            return string.Format("{0}/{1}", BundleUriForLocal(path), filePath);
+        }
+
         public static string BundleUriForLocal(string path)
         {
             return string.Format("{0}://{1}", BundleScheme, path);
