@@ -10,6 +10,17 @@ namespace Client.Core.Portable.Helpers
     {
         public static string LocalBundleFileRegex => GetLocalBundleFileRegex(UriHelper.LocalBundleExtension);
 
+        /// <summary>
+        /// The sign-in page's redirect to the entrance address with the code (or "wrong"), e.g.
+        /// lordarel://entrance?code=ab12. Used without format arguments: it holds no braces.
+        /// </summary>
+        public const string SuccessAuthRegexTemplate = @"^" + UriHelper.AppScheme + @"://entrance/?\?(?:[^#]*&)?code=(?<code>[^&#]*)";
+
+        /// <summary>
+        /// A catalog item's address carrying a sign-in code, e.g. lordarel://catalog/42/bundle/?code=ab12.
+        /// </summary>
+        public const string CatalogBundleWithEntranceCode = @"^" + UriHelper.AppScheme + @"://catalog/(?<catalogId>[^/\?#]+)[^\?#]*\?(?:[^#]*&)?code=(?<entranceCode>[^&#]*)";
+
         public const string ServiceBundleFileRegex = @"^(?<baseUri>(?<uriScheme>\w+)://catalog/(?<catalogId>[a-z0-9\-]+)/bundle)/?(?<filePath>[^\?#]*)";
 
         public const string DomainRegex = @"^\w+://(?<domain>[^/:\?#]+)";
