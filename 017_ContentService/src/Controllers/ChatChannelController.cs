@@ -1,13 +1,10 @@
 using DalraRex;
-using AContainerManager;
 using ContentService.Data;
 using ContentService.Interfaces;
 using ContentService.Portable.Entities;
 using Portable.Core.Enums;
 using Client.BundleServices;
 using Portable.Core;
-using ContentService.Portable.Configuration;
-using Obbetro.Commons.Extensions;
 
 namespace ContentService.Controllers
 {

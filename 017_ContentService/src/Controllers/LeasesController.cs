@@ -2,18 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using Obbetro.Commons;
 using DalraRex;
 using PelmeMex.Interfaces;
 using Client.REST.Exceptions;
 using ContentService.AppMetrics;
-using ContentService.Entities;
 using ContentService.Exceptions;
 using ContentService.Interfaces;
 using ContentService.Portable.Entities;
 using Models.Portable;
 using Portable.Core.Models;
 using LicenseInfo = Portable.Core.Models.LicenseInfo;
+using Lease = DalraRex.Lease;
 
 namespace ContentService.Controllers
 {

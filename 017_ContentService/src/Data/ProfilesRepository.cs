@@ -1,6 +1,5 @@
 using DalraRex;
 using ContentService.Interfaces;
-using ContentService.Portable.Configuration;
 using ContentService.Portable.Entities;
 using ContentService.Portable.Interfaces;
 using Portable.Core.Enums;

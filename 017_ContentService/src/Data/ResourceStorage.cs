@@ -1,6 +1,7 @@
 using DalraRex;
 using ContentService.AppMetrics;
 using ContentService.Interfaces;
+using ContentService.Portable.Entities;
 using ContentService.Service;
 using ContentService.Service.Logger;
 using ContentService.Service.Workers;

@@ -17,6 +17,7 @@ namespace ContentService.Interfaces
     {
         Unknown,
         Valid,
-        Invalid
+        Invalid,
+        Verifying
     }
 }

@@ -1,5 +1,4 @@
 using DalraRex;
-using Client.AppServices.Portable.Helpers;
 using Models.Portable;
 
 namespace ContentService.Statistics

@@ -3,7 +3,6 @@ using PelmeMex.Interfaces;
 using Client.RestServices.Portable.Interfaces;
 using Models.Portable;
 using System.Collections.Generic;
-using Models.Portable.Requests;
 
 namespace ContentService.Statistics
 {

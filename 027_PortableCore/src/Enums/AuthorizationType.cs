@@ -6,6 +6,8 @@ namespace Portable.Core.Enums
     public enum AuthorizationType
     {
         None,
-        Password
+        Password,
+        Portal = None,
+        UserPassword = Password
     }
 }

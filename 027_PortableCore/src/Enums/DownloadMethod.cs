@@ -8,6 +8,7 @@ namespace Portable.Core.Enums
         Unknown,
         Any,
         Torrent,
-        Web
+        Web,
+        Manual
     }
 }

@@ -10,6 +10,14 @@ namespace Portable.Core.Models
         License,
         Bundle,
         SoftwareKey,
-        Cover
+        Cover,
+        ProductsCatalog,
+        Application,
+        Image,
+        SIGNATURE_BUNDLE = Signature,
+        LICENSE = License,
+        CONTENT_BUNDLE = Bundle,
+        SOFTWARE_KEY = SoftwareKey,
+        COVER = Cover
     }
 }

@@ -11,5 +11,12 @@ namespace Portable.Core.Models
         Complete,
         Error,
         Canceled,
+        New,
+        Pending,
+        Cached_Valid,
+        Downloading,
+        Progress,
+        Cancel = Canceled,
+        Completed = Complete,
     }
 }

@@ -6,7 +6,8 @@ namespace Portable.Core.Models
     public enum ProxyType
     {
         None,
-        Http
+        Http,
+        Manual = Http
     }
 
     /// <summary>

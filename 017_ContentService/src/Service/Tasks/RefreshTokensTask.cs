@@ -10,7 +10,7 @@ namespace ContentService.Service.Tasks
     using ContentService.Interfaces;
     using ContentService.Portable.Entities;
 
-    using Portable.Core.Models;
+    using global::Portable.Core.Models;
 
     /// <summary>
     /// Refreshes each profile's access token and invalidates the profile when refresh fails.
@@ -65,9 +65,9 @@ namespace ContentService.Service.Tasks
                 var authApi = await service.ApiProvider.GetAuthApi();
                 // The current token is sent as the refresh token, and the result overwrites it.
                 profile.ObbetroToken = await authApi.RefreshToken(
-                                             refreshToken: profile.ObbetroToken,
-                                             username: profile.ClientId,
-                                             password: profile.ClientSecret);
+                                             token: profile.ObbetroToken,
+                                             clientId: profile.ClientId,
+                                             clientSecret: profile.ClientSecret);
 
                 // Update refresh date
                 profile.TokenRefreshMoment = DateTime.UtcNow;

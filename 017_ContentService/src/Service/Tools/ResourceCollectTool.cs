@@ -1,7 +1,6 @@
 using DalraRex;
 using PelmeMex.Interfaces;
 using Portable.Core.Models;
-using Portable.Core.Tools;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,6 @@ using PelmeMex.Interfaces;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using ContentService.FileLogger;
 using ContentService.Interfaces;
 using ContentService.Portable.Entities;
 using ContentService.Service.Logger;

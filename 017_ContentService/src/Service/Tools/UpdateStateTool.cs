@@ -5,8 +5,6 @@ using ContentService.AppMetrics;
 using ContentService.Interfaces;
 using ContentService.Service.Workers;
 using Newtonsoft.Json;
-using Client.Statistics;
-using Client.Statistics.Contracts;
 using System.Management;
 using System.Security.Cryptography;
 using Nito.AsyncEx;
