@@ -114,3 +114,21 @@ namespace Containers.Tests
         }
     }
 }
+
+namespace Containers.Tests
+{
+    public class BundleRequestTests
+    {
+        [Theory]
+        [InlineData("file:///tmp/books/a b.pelteno/text/ch1.html", "AggZip", "/tmp/books/a b.pelteno", null, "text/ch1.html")]
+        [InlineData("lordarel://catalog/3f2a-77/bundle/text/ch1.html?x=1", "Agg", null, "3f2a-77", "text/ch1.html")]
+        public void ParsesBundleUris(string uri, string type, string path, string catalogId, string filePath)
+        {
+            var request = Client.BundleServices.Portable.Classes.BundleRequest.Parse(uri);
+            Assert.Equal(type, request.Type.ToString());
+            Assert.Equal(path, request.Path);
+            Assert.Equal(catalogId, request.CatalogId);
+            Assert.Equal(filePath, request.FilePath);
+        }
+    }
+}
