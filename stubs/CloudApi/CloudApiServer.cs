@@ -496,7 +496,9 @@ namespace CloudApi
                     IsActive = true
                 });
             }
-            return packageCode;
+            var answer = Clone(packageCode);
+            answer.Package.CatalogItems = (package.CatalogItems ?? new Catalog[0]).Select(c => CatalogOf(c.Id)).ToArray();
+            return answer;
         }
 
         Bundle[] CatalogBundles(string catalogId)
