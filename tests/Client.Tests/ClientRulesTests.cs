@@ -27,18 +27,19 @@ namespace Client.Tests
     /// <summary>
     /// Client rules that need no running service.
     /// </summary>
+    [Collection("Client")]
     public class ClientRulesTests
     {
         [Fact]
         public async Task SignedOutCollectionMovesToTheCloudSignIn()
         {
-            new App<TestAppStart>().Initialize();
+            CloudFixture.Compose();
 
             var provider = Mvx.Resolve<IDataProviderService>().GetProviderForResource(new Uri("lordarel://collection"));
             var result = await provider.GetResourceInfo(new Uri("lordarel://collection"));
 
             Assert.Equal(ResourceResultStatus.Moved, result.Status);
-            Assert.StartsWith("http://id.content.example/oauth?redirectUrl=lordarel://entrance&logout=False&data=", result.Address);
+            Assert.StartsWith(System.Configuration.ConfigurationManager.AppSettings["IdRoot"] + "/oauth?redirectUrl=lordarel://entrance&logout=False&data=", result.Address);
             Assert.Same(Mvx.Resolve<IContentClientService>(), Mvx.Resolve<IContentClientService>());
         }
 
