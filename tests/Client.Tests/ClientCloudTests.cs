@@ -50,7 +50,7 @@ namespace Client.Tests
     public class TestApplication : IApplicationService
     {
         public Version ApplicationVersion => new Version(1, 0, 0, 0);
-        public string ApplicationName => "client-tests";
+        public string ApplicationName { get; } = "client-tests-" + Guid.NewGuid().ToString("N");
         public System.Globalization.CultureInfo CurrentCulture => System.Globalization.CultureInfo.InvariantCulture;
         public System.Globalization.CultureInfo CurrentCultureUi => System.Globalization.CultureInfo.InvariantCulture;
         public event CurrentCultureChangedEventHandler CurrentCultureChanged;
@@ -80,6 +80,7 @@ namespace Client.Tests
             var result = await updates.DownloadLastVersionAsync(CancellationToken.None);
             Assert.True(result.Successed, result.Exception?.ToString());
             Assert.True(updates.IsOfflineAvailable(new Version(1, 1, 0, 0)));
+            File.Delete(result.FilePath);
         }
 
         [Fact]
