@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Data;
 using System.Data.SQLite;
 
@@ -54,16 +55,23 @@ namespace ContentService.Data.Sqlite
 			}
 		}
 		/// <summary>
-		/// The EndDate column is not in the table this class creates.
+		/// The newest EndDate of the cached periods, read from their JSON (the table has no EndDate column).
 		/// </summary>
 		public DateTime GetLastEndDate()
 		{
 			using (var connectionClone = _connection.Dup())
 			{
 				var command = connectionClone.CreateCommand();
-				command.CommandText = "SELECT EndDate FROM stat_cache ORDER BY EndDate DESC LIMIT 1";
-				var i = (DateTime)command.ExecuteScalar();
-				return i;
+				command.CommandText = "SELECT json FROM stat_cache";
+				var endDates = new List<DateTime>();
+				using (var reader = command.ExecuteReader())
+				{
+					while (reader.Read())
+					{
+						endDates.Add(JsonConvert.DeserializeObject<ContentUsagePeriod>(reader.GetString(0)).EndDate);
+					}
+				}
+				return endDates.Max();
 			}
 		}
 		public void DeleteBatch(string batchId)

@@ -1,3 +1,5 @@
+using System.Linq;
+using DalraRex;
 using Client.AppServices.Portable.Interfaces;
 using Client.CacheService.Portable.Interfaces;
 using ContentService.Data;
@@ -31,6 +33,18 @@ namespace ContentService.Service
             ChatChannelsTracking = new ChatChannelTrackingRepository(dataContext);
             ChatMessages = new ChatMessagesRepository(dataContext);
             Storage = new ResourceStorage(pathBuilder, filesStorage);
+
+            // The repositories' changes go to the connected clients.
+            Leases.LeaseAdded += (s, e) => _egref.EventGenerator.Rise_LeaseAdded(e.AccountId, e.Leases);
+            Leases.LeaseChanged += (s, e) => _egref.EventGenerator.Rise_LeaseChanged(e.AccountId, e.Changed.Select(c => (Lease)c.New).ToArray());
+            Leases.LeaseRemoved += (s, e) => _egref.EventGenerator.Rise_LeaseRemoved(e.AccountId, e.Leases);
+            Bundles.BundleStatusUpdated += (s, e) => _egref.EventGenerator.Rise_BundleChanged(e.Bundle);
+            ChatChannels.ChannelsAdded += (s, e) => _egref.EventGenerator.Rise_ChannelsAdded(e.AccountId, e.Items);
+            ChatChannels.ChannelsChanged += (s, e) => _egref.EventGenerator.Rise_ChannelsChanged(e.AccountId, e.Items);
+            ChatChannels.ChannelsRemoved += (s, e) => _egref.EventGenerator.Rise_ChannelsRemoved(e.AccountId, e.Items);
+            ChatMessages.MessagesAdded += (s, e) => _egref.EventGenerator.Rise_MessagesAdded(e.AccountId, e.Items);
+            ChatMessages.MessagesChanged += (s, e) => _egref.EventGenerator.Rise_MessagesChanged(e.AccountId, e.Items);
+            ChatMessages.MessagesRemoved += (s, e) => _egref.EventGenerator.Rise_MessagesRemoved(e.AccountId, e.Items);
         }
 
         public IProfilesRepository Profiles { get; private set; }

@@ -222,10 +222,8 @@ namespace ContentService.WebApplication.Events
             var connectId = ConnectionsMapper.Instance.GetClientConnections(accountId);
             foreach (var cid in connectId)
             {
-                // The client method name is spelled "ChatMessagessChanged" with a doubled "s";
-                // SignalR dispatches dynamic calls by this exact name, so renaming it here without
-                // matching the client handler silently stops delivery.
-                context.Clients.Client(cid).ChatMessagessChanged(messages);
+                // SignalR dispatches dynamic calls by this exact name, the client's "ChatMessagesChanged".
+                context.Clients.Client(cid).ChatMessagesChanged(messages);
             }
         }
 

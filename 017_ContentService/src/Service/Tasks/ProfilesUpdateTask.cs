@@ -38,7 +38,7 @@ namespace ContentService.Service.Tasks
 
 			var dataProvider = await service.Data.GetOwnedBy(profile);
 
-			var tool = new ProfileUpdateTool(clientApi, dataProvider.Leases, service.Data.All.Profiles, profile);
+			var tool = new ProfileUpdateTool(clientApi, dataProvider.Leases, service.Data.All.Profiles, profile, dataProvider.SoftwareKeys);
 			await tool.RunAsync();
 
 			await UpdateProfileUserName(service.Data.All.Profiles, profile);

@@ -27,16 +27,20 @@ namespace ContentService.Service.Tools
 
         private ProfileItem _profile;
 
+        private readonly ISoftwareKeyRepository _keys;
+
         public ProfileUpdateTool(
             IObbetroClientApi api,
             ILeasesRepository leases,
             IProfileValidator validator,
-            ProfileItem profile)
+            ProfileItem profile,
+            ISoftwareKeyRepository keys = null)
         {
             _api = api;
             _leases = leases;
             _validator = validator;
             _profile = profile;
+            _keys = keys;
         }
 
         protected override async Task RunIt()
@@ -62,6 +66,15 @@ namespace ContentService.Service.Tools
             // Replaces this account's stored leases with the server list, so leases the server no
             // longer returns are gone.
             await _leases.ResetFrom(_profile.AccountId, items);
+
+            // The account's software keys, which the client binds leases with.
+            if (_keys != null)
+            {
+                foreach (var key in await _api.GetKeys())
+                {
+                    await _keys.Store(SoftwareKeyItem.From(_profile.AccountId, key));
+                }
+            }
         }
     }
 }
