@@ -5,6 +5,8 @@ using ContentService.Data.Sqlite;
 using ContentService.Service;
 using ContentService.WindowsPlatform;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Service.Tests
 {
     /// <summary>

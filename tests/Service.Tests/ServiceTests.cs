@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using DalraRex;
+using Portable.Core.Models;
+using Xunit;
+
+namespace Service.Tests
+{
+    public class ServiceTests : IClassFixture<CloudFixture>
+    {
+        private static async Task<bool> WaitFor(Func<Task<bool>> condition, int seconds = 30)
+        {
+            for (var end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; await Task.Delay(250))
+            {
+                if (await condition()) return true;
+            }
+            return false;
+        }
+
+        [Fact]
+        public async Task ProfileFromACloudTokenSignsInAndListsItsLeases()
+        {
+            using (var f = new ServiceFixture())
+            {
+                var token = await CloudFixture.RegisterProfile(f.Service);
+
+                Assert.True(f.Service.IsTokenValid(token));
+                Assert.False(f.Service.IsTokenValid("not-a-session"));
+                Assert.Equal(CloudFixture.AccountId, (await f.Service.GetSession(token)).AccountId);
+
+                await (await f.Service.Controllers.GetTriggersController(CloudFixture.AccountId)).UpdateAccountProfile();
+                var leases = await (await f.Service.Controllers.GetLeasesController(CloudFixture.AccountId)).Get();
+                Assert.Equal(new[] { "lease-1", "lease-2" }, leases.Select(l => l.Id).OrderBy(id => id));
+            }
+        }
+
+        /// <summary>
+        /// The scheduler fetches the offline lease's bundle, downloads it with a valid checksum and
+        /// serves its entries; after a restart a damaged file is found by its checksum and fetched again.
+        /// </summary>
+        [Fact]
+        public async Task SchedulerDownloadsTheOfflineBundleAndFetchesADamagedOneAgain()
+        {
+            using (var f = new ServiceFixture())
+            {
+                await CloudFixture.RegisterProfile(f.Service);
+                await (await f.Service.Controllers.GetTriggersController(CloudFixture.AccountId)).UpdateAccountProfile();
+                await (await f.Service.Controllers.GetLeasesController(CloudFixture.AccountId)).Patch("lease-1", new PatchLeaseRequest { AvaialableOffline = true });
+
+                var bundles = await f.Service.Controllers.GetBundlesController();
+                Func<Task<bool>> available = async () => (await bundles.GetAvailableBundles(new[] { "catalog-1" })).Length == 1;
+
+                await f.Service.StartScheduler();
+                Assert.True(await WaitFor(available));
+                await f.Service.StopScheduler();
+
+                var path = f.Paths.FormatPathTo("res-bundle-1");
+                var good = File.ReadAllBytes(path);
+                File.WriteAllBytes(path, new byte[good.Length]);
+
+                f.Restart();
+                bundles = await f.Service.Controllers.GetBundlesController();
+                await f.Service.StartScheduler();
+                Assert.True(await WaitFor(async () => File.ReadAllBytes(path).SequenceEqual(good)));
+                Assert.True(await WaitFor(available));
+                await f.Service.StopScheduler();
+                Assert.NotEmpty(await bundles.GetBundleFiles("catalog-1", "latest"));
+            }
+        }
+    }
+}
