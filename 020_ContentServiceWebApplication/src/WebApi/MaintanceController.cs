@@ -39,6 +39,17 @@ namespace ContentService.WebApplication.WebApi
             return await maintanceController.GetWorkersInfo();
         }
 
+        // POST: invalidate_tokens
+        [ActionName("invalidate_tokens")]
+        public async Task<HttpResponseMessage> InvalidateTokens()
+        {
+            MetricsAggregator.Increment("Controller: Invalidate Tokens");
+            var service = WebServer.GetServiceReference(this);
+            var maintanceController = await service.Controllers.GetMaintanceController();
+            await maintanceController.InvalidateTokens();
+            return new HttpResponseMessage(HttpStatusCode.NoContent);
+        }
+
         // GET: ping
         [ActionName("ping")]
         public async Task<HttpResponseMessage> Ping()

@@ -18,7 +18,7 @@ namespace ContentService.WebApplication.WebApi
 
             if (request == null || string.IsNullOrEmpty(request.Uri))
             {
-                throw new HttpResponseException(System.Net.HttpStatusCode.BadRequest);
+                throw new HttpResponseException(new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.BadRequest));
             }
 
             Portable.Entities.SessionContext context = await WebServer.GetClientSessionContext(this);
@@ -50,7 +50,7 @@ namespace ContentService.WebApplication.WebApi
         {
             if (vendor == null || string.IsNullOrEmpty(vendor.OS))
             {
-                throw new HttpResponseException(System.Net.HttpStatusCode.BadRequest);
+                throw new HttpResponseException(new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.BadRequest));
             }
 
             MetricsAggregator.Increment("Controller: Statistics Vendor Info");
