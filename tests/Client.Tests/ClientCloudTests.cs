@@ -23,7 +23,20 @@ namespace Client.Tests
         public CloudFixture()
         {
             var port = new Uri(ConfigurationManager.AppSettings["IdRoot"]).Port;
-            Server = new CloudApiServer(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloud-data"));
+            // The seed data, with the account's bookmarks and notes channels added.
+            var data = Path.Combine(Path.GetTempPath(), "client-cloud-" + Guid.NewGuid().ToString("N"));
+            var seed = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloud-data");
+            foreach (var file in Directory.GetFiles(seed, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(data, file.Substring(seed.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            var channels = File.ReadAllText(Path.Combine(data, "channels.json")).TrimEnd().TrimEnd(']');
+            File.WriteAllText(Path.Combine(data, "channels.json"), channels +
+                ", { \"id\": \"channel-bookmarks\", \"name\": \"bookmarks\", \"owner\": \"account-1\", \"admins\": [ \"user-1\" ], \"users\": [ \"user-1\" ], \"groups\": [], \"archived\": false }" +
+                ", { \"id\": \"channel-notes\", \"name\": \"notes\", \"owner\": \"account-1\", \"admins\": [ \"user-1\" ], \"users\": [ \"user-1\" ], \"groups\": [], \"archived\": false } ]");
+            Server = new CloudApiServer(port, data);
             Server.Start();
             Compose();
         }
