@@ -92,13 +92,17 @@ namespace Client.Tests
             await client.ProfileProvider.ForceUpdate(client.AuthorizationProvider.Profile.AccountId);
             var leases = await client.LeaseProvider.Get();
             Assert.Equal(new[] { "lease-1", "lease-2" }, leases.Select(l => l.Id).OrderBy(i => i));
-            Assert.True(await client.CatalogProvider.CoverExists(leases.First().Catalog.Id));
+            // The service fetches covers on its next sync (every 30 s).
+            var cover = false;
+            for (var i = 0; i < 45 && !(cover = await client.CatalogProvider.CoverExists(leases.First().Catalog.Id)); i++)
+                await Task.Delay(1000);
+            Assert.True(cover, "cover");
 
             await client.LeaseProvider.SetLeaseAvailable("lease-1", true);
-            Assert.True((await client.LeaseProvider.Get("lease-1")).AvailableOffline);
+            Assert.True((await client.LeaseProvider.Get("lease-1")).AvailableOffline, "offline");
 
             await Task.WhenAny(leaseAdded.Task, Task.Delay(10000));
-            Assert.True(leaseAdded.Task.IsCompleted);
+            Assert.True(leaseAdded.Task.IsCompleted, "LeaseAdded");
             client.EventMonitor.Stop();
         }
 

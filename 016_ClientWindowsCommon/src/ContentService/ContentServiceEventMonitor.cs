@@ -100,8 +100,9 @@ namespace Client.Windows.Common.ContentService
                 }
 
                 // The account id travels as the query string, which is how the service knows whose
-                // notifications to push. For "42" this yields "AccountId=42".
-                this._connection = new HubConnection(_signalrAddress, $"AccountId={accountId}");
+                // notifications to push. For "42" this yields "AccountId=42". The address already
+                // ends in /signalr, so the default path is not appended again.
+                this._connection = new HubConnection(_signalrAddress, $"AccountId={accountId}", false);
                 IHubProxy hub = _connection.CreateHubProxy(ContentServiceEventMonitor.ContentServiceEventHub);
                 // Handlers must be registered before Start. Messages that arrive for an unbound
                 // method name are dropped.
