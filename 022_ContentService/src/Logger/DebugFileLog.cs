@@ -3,8 +3,8 @@ namespace ContentService.Logger
 	using System;
 	using System.IO;
 
-	using Portable.Logger;
-	using Portable.Logger.Interfaces;
+	using global::Portable.Logger;
+	using global::Portable.Logger.Interfaces;
 
 	internal class DebugFileLog : LogListener, IDisposable
 	{

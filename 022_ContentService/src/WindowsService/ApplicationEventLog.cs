@@ -2,8 +2,8 @@ namespace ContentService.WindowsService
 {
 	using System.Diagnostics;
 
-	using Portable.Logger;
-	using Portable.Logger.Interfaces;
+	using global::Portable.Logger;
+	using global::Portable.Logger.Interfaces;
 
 	internal class ApplicationEventLog : LogListener
 	{

@@ -13,13 +13,12 @@ namespace ContentService.WindowsService
 		/// <summary>
 		///   The main entry point for the application.
 		/// </summary>
-		private static void Main()
+		private static void Main(string[] args)
 		{
-			// GetCommandLineArgs puts the executable path at index 0, so more than one element
-			// means arguments were given, and any argument makes this a one-shot cleanup run
-			// instead of starting the service.
-			var args = Environment.GetCommandLineArgs();
-			if (args.Length > 1)
+			// Main's args hold only this program's own arguments (under mono-service
+			// GetCommandLineArgs also holds the host's), and any argument makes this a one-shot
+			// cleanup run instead of starting the service.
+			if (args.Length > 0)
 			{
 				// no support abort running for services
 				// solution is executing self check command line, and sleep before cleanup
