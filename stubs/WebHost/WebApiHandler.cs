@@ -31,12 +31,12 @@ namespace Owin
             var listenerRequest = context.Request;
             using (var request = new HttpRequestMessage(new HttpMethod(listenerRequest.HttpMethod), listenerRequest.Url))
             {
-                if (listenerRequest.HasEntityBody)
-                    request.Content = new StreamContent(listenerRequest.InputStream);
+                // As the OWIN host does, every request has content (an empty body is an empty stream).
+                request.Content = new StreamContent(listenerRequest.InputStream);
                 foreach (string name in listenerRequest.Headers.AllKeys)
                 {
                     var values = listenerRequest.Headers.GetValues(name);
-                    if (!request.Headers.TryAddWithoutValidation(name, values) && request.Content != null)
+                    if (!request.Headers.TryAddWithoutValidation(name, values))
                         request.Content.Headers.TryAddWithoutValidation(name, values);
                 }
 
