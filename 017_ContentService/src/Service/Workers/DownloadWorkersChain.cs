@@ -42,7 +42,8 @@ namespace ContentService.Service.Workers
 
         public override async Task Stop()
         {
-            await _current.Stop();
+            await _direct.Stop();
+            await _cached.Stop();
         }
 
         public override Task<DownloadProgressInfo> GetProgress()
