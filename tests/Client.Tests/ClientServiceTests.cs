@@ -127,15 +127,19 @@ namespace Client.Tests
         public async Task ProxyAndCacheServerSettingsReachTheService()
         {
             var client = await SignIn();
-            await client.ServiceProxyProvider.SetProxy(ProxyType.Http, "proxy.local", 3128, "user", "pass");
-            await client.ServiceProxyProvider.SetCacheServer(new CacheServerConfig { Enable = true, Address = "cache.local", Port = "8080" });
+            await client.ServiceProxyProvider.SetProxy(ProxyType.Http, "127.0.0.2", 3128, "user", "pass");
+            await client.ServiceProxyProvider.SetCacheServer(new CacheServerConfig { Enable = true, Address = "127.0.0.3", Port = "8080" });
 
             var proxy = await client.ServiceProxyProvider.GetProxy();
             var cache = await client.ServiceProxyProvider.GetCacheServer();
-            Assert.Equal("proxy.local", proxy.Host);
+            Assert.Equal("127.0.0.2", proxy.Host);
             Assert.Equal(3128, proxy.Port);
-            Assert.Equal("cache.local", cache.Address);
+            Assert.Equal("127.0.0.3", cache.Address);
             Assert.True(await client.CheckConnectionProvider.CheckConnectionToService());
+
+            // The service uses these for its own cloud calls: back to direct for the other tests.
+            await client.ServiceProxyProvider.SetProxy(ProxyType.None, null, 0, null, null);
+            await client.ServiceProxyProvider.SetCacheServer(new CacheServerConfig { Enable = false });
         }
 
         [Fact]
