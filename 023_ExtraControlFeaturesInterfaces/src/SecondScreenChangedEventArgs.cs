@@ -1,0 +1,7 @@
+namespace ExtraControlFeatures.Interfaces
+{
+    public partial class SecondScreenChangedEventArgs
+    {
+        public bool IsSecondScreenPresented { get; }
+    }
+}

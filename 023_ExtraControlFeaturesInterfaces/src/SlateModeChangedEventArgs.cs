@@ -1,0 +1,7 @@
+namespace ExtraControlFeatures.Interfaces
+{
+    public partial class SlateModeChangedEventArgs
+    {
+        public bool IsInSlateMode { get; }
+    }
+}
