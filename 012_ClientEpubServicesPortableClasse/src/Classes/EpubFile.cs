@@ -1,0 +1,9 @@
+namespace Client.EpubServices.Portable.Classes
+{
+    /// <summary>
+    /// A content file of the book.
+    /// </summary>
+    public class EpubFile
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Client.EpubServices.Portable.Interfaces
+{
+    public interface IEpubPackageFileUriExtractor
+    {
+        Task<string> GetPackageFileUriAsync(string baseUri);
+    }
+}
