@@ -32,6 +32,8 @@ namespace Client.Core.Portable.Helpers
         public static readonly string[] SupportedBundleExtensions = { UriHelper.LocalBundleExtension, ".obbetro" };
 
         public const string AppScheme = UriHelper.AppScheme;
+
+        public const string BundleScheme = UriHelper.BundleScheme;
     }
 
     /// <summary>
