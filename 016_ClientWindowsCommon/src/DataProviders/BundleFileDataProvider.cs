@@ -248,6 +248,11 @@ namespace Client.Windows.Common.DataProviders
                         pureBundlePath = "//" + pureBundlePath;
                     }
                 }
+                else
+                {
+                    // On Unix the slashes the pattern skips hold the root of the absolute path.
+                    pureBundlePath = "/" + pureBundlePath;
+                }
 
 
                 BundlePath bpath = new BundlePath();

@@ -185,6 +185,11 @@ namespace Client.Windows.Common.DataProviders
                     if (splitted[0].Length == 1) splitted[0] = splitted[0] + ":";
                     pureEpubPath = String.Join("/", splitted);
                 }
+                else
+                {
+                    // On Unix the slashes the pattern skips hold the root of the absolute path.
+                    pureEpubPath = "/" + pureEpubPath;
+                }
 
 
                 BundlePath bpath = new BundlePath();

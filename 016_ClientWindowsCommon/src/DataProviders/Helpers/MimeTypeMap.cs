@@ -13,7 +13,8 @@ namespace Client.Windows.Common.DataProviders.Helpers
             new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
             {
                 { ".obbetro", "application/x-obbetro-zipbundle" },
-                { ".pelteno", "application/x-pelteno-zipbundle" }
+                { ".pelteno", "application/x-pelteno-zipbundle" },
+                { ".epub", "application/epub+zip" }
             };
 
         public static string GetMimeType(string extension)
