@@ -36,6 +36,9 @@ namespace Client.Tests
             File.WriteAllText(Path.Combine(data, "channels.json"), channels +
                 ", { \"id\": \"channel-bookmarks\", \"name\": \"bookmarks\", \"owner\": \"account-1\", \"admins\": [ \"user-1\" ], \"users\": [ \"user-1\" ], \"groups\": [], \"archived\": false }" +
                 ", { \"id\": \"channel-notes\", \"name\": \"notes\", \"owner\": \"account-1\", \"admins\": [ \"user-1\" ], \"users\": [ \"user-1\" ], \"groups\": [], \"archived\": false } ]");
+            // A software key of this device, as the cloud would hold it once created for it.
+            File.WriteAllText(Path.Combine(data, "keys.json"), "[ { \"id\": \"key-1\", \"number\": \"00000001\", \"deviceName\": \"test\", \"deviceId\": \"" +
+                Convert.ToBase64String(Pelteno.ContainerManager.V2.SkV2Api.GetDeviceInfoBytes()) + "\", \"user\": { \"id\": \"user-1\" } } ]");
             Server = new CloudApiServer(port, data);
             Server.Start();
             Compose();

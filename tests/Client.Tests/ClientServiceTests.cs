@@ -98,6 +98,11 @@ namespace Client.Tests
                 await Task.Delay(1000);
             Assert.True(cover, "cover");
 
+            // The same sync brings the account's software keys; binding one goes to the cloud.
+            var key = Assert.Single(await client.KeysProvider.Get());
+            Assert.Contains((await client.LeaseProvider.Bind("lease-2", key.Number)).Keys, k => k.Number == key.Number);
+            Assert.DoesNotContain((await client.LeaseProvider.Unbind("lease-2", key.Number)).Keys ?? new SoftwareKey[0], k => k.Number == key.Number);
+
             await client.LeaseProvider.SetLeaseAvailable("lease-1", true);
             Assert.True((await client.LeaseProvider.Get("lease-1")).AvailableOffline, "offline");
 

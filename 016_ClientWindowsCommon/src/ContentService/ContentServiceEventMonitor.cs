@@ -181,6 +181,18 @@ namespace Client.Windows.Common.ContentService
                 });
             });
 
+            hub.On(@"SoftwareKeyRemoved", (string number) =>
+            {
+                Task.Factory.StartNew(() =>
+                {
+                    AppMetrics.MetricsAggregator.Increment("SoftwareKeyRemoved");
+
+                    if (KeyRemoved != null)
+                        Application.Current.Dispatcher.Invoke(() =>
+                            KeyRemoved.Invoke(this, new KeyChangedEventArgs(number)));
+                });
+            });
+
             hub.On(@"LeaseAdded", (Lease[] leases) =>
             {
                 Task.Factory.StartNew(() =>
