@@ -1,4 +1,8 @@
 using System;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using ContentService.WebApplication;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -66,7 +70,27 @@ namespace Service.Tests
                 Assert.True(await WaitFor(async () => File.ReadAllBytes(path).SequenceEqual(good)));
                 Assert.True(await WaitFor(available));
                 await f.Service.StopScheduler();
-                Assert.NotEmpty(await bundles.GetBundleFiles("catalog-1", "latest"));
+
+                // The kept container is served over HTTP: its file list, and a ranged read answered 206.
+                var server = new WebServer(f.Service, new Uri("http://localhost:60219/"));
+                server.Start();
+                try
+                {
+                    using (var http = new HttpClient { BaseAddress = new Uri("http://localhost:60219/") })
+                    {
+                        var files = await http.GetStringAsync("api/catalog/catalog-1/bundles/latest/files");
+                        Assert.Contains("text/chapter1.txt", files);
+                        var ranged = new HttpRequestMessage(HttpMethod.Get, "api/catalog/catalog-1/bundles/latest/file_data/text/chapter1.txt");
+                        ranged.Headers.Range = new RangeHeaderValue(0, 6);
+                        var answer = await http.SendAsync(ranged);
+                        Assert.Equal(HttpStatusCode.PartialContent, answer.StatusCode);
+                        Assert.Equal("content", await answer.Content.ReadAsStringAsync());
+                    }
+                }
+                finally
+                {
+                    server.Stop();
+                }
             }
         }
     }
