@@ -76,6 +76,7 @@ namespace Service.Tests
                 server.Start();
                 try
                 {
+                    Assert.Equal(WebServer.StartState.Success, server.GetStartupState());
                     using (var http = new HttpClient { BaseAddress = new Uri("http://localhost:60219/") })
                     {
                         var files = await http.GetStringAsync("api/catalog/catalog-1/bundles/latest/files");
