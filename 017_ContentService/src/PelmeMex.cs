@@ -29,7 +29,6 @@ namespace ContentService
         private readonly EventGeneratorRef _eventGenerator = new EventGeneratorRef { EventGenerator = new StubEventGenerator() };
         private readonly ISessionRepository _sessions;
 
-        internal readonly IServicePathBuilder PathBuilder;
         internal readonly IWorkersPool WorkersPool;
         internal readonly IDownloadWorkersFactory DownloadWorkers;
         internal readonly IBundleReaderFactory BundleReaders;
@@ -38,7 +37,6 @@ namespace ContentService
 
         public PelmeMex(IServicePathBuilder pathBuilder, IFilesStorage filesStorage, IDataContext dataContext)
         {
-            PathBuilder = pathBuilder;
             Data = new DataProviderCoordinator(dataContext, pathBuilder, filesStorage, _eventGenerator);
             Config = new ServiceConfiguration(dataContext);
             _sessions = new SessionsRepository(dataContext);
@@ -73,11 +71,6 @@ namespace ContentService
         internal ISessionRepository Sessions
         {
             get { return _sessions; }
-        }
-
-        internal EventGeneratorRef EventGenerator
-        {
-            get { return _eventGenerator; }
         }
 
         public void SetEventGenerator(IContentServiceEventGenerator generator)
