@@ -27,16 +27,9 @@ namespace Client.Windows.Common.ContentService
         event EventHandler<LicenseChangedEventArgs> LicenseAdded;
         event EventHandler<LicenseChangedEventArgs> LicenseRemoved;
 
-        event EventHandler<ChatChannelsChangedEventArgs> ChatChannelsAdded;
-        event EventHandler<ChatChannelsChangedEventArgs> ChatChannelsChanged;
-        event EventHandler<ChatChannelsChangedEventArgs> ChatChannelsRemoved;
-
         event EventHandler<ChatMessagesChangedEventArgs> ChatMessagesAdded;
         event EventHandler<ChatMessagesChangedEventArgs> ChatMessagesChanged;
         event EventHandler<ChatMessagesChangedEventArgs> ChatMessagesRemoved;
-
-        event EventHandler<PostChangedEventArgs> PostAdded;
-        event EventHandler<PostChangedEventArgs> PostChanged;
 
         event EventHandler ServicePong;
 
