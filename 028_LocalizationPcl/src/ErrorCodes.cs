@@ -1,7 +1,7 @@
 namespace Portable.Localization
 {
     /// <summary>
-    /// Codes of the application's errors (BaseException.Code).
+    /// Codes of the application's errors (the code a BaseException is made with).
     /// </summary>
     public static class ErrorCodes
     {

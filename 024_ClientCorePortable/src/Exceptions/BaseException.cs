@@ -10,16 +10,12 @@ namespace Client.Core.Portable.Exceptions
         public BaseException(string code)
             : base(code)
         {
-            Code = code;
         }
 
         public BaseException(string code, Exception innerException)
             : base(code, innerException)
         {
-            Code = code;
         }
-
-        public string Code { get; private set; }
 
         public string Additional { get; set; }
     }
