@@ -13,10 +13,6 @@ namespace Microsoft.Owin.Hosting
 {
     public class StartOptions
     {
-        public StartOptions()
-        {
-        }
-
         public StartOptions(string url)
         {
             Urls.Add(url);

@@ -18,16 +18,12 @@ namespace Owin
 
     public interface IAppBuilder
     {
-        IDictionary<string, object> Properties { get; }
-
         IAppBuilder Use(object middleware, params object[] args);
     }
 
     internal class AppBuilder : IAppBuilder
     {
         internal readonly List<PipelineStep> Steps = new List<PipelineStep>();
-
-        public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
 
         public IAppBuilder Use(object middleware, params object[] args)
         {

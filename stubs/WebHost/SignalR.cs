@@ -1,5 +1,5 @@
 // Stand-in for the ASP.NET SignalR 2 server surface that 020 uses: Hub (Context.QueryString,
-// Context.ConnectionId, OnConnected/OnDisconnected/OnReconnected) and
+// Context.ConnectionId, OnConnected/OnDisconnected) and
 // GlobalHost.ConnectionManager.GetHubContext<T>().Clients.All / Client(id) with dynamic calls.
 // A dynamic call becomes a hub message {"H":hub,"M":method,"A":[args as Json.NET JSON]} queued on
 // each addressed connection; SignalRHandler (MapSignalR) carries the queues to the clients.
@@ -24,11 +24,6 @@ namespace Microsoft.AspNet.SignalR
         }
 
         public virtual Task OnDisconnected(bool stopCalled)
-        {
-            return Task.CompletedTask;
-        }
-
-        public virtual Task OnReconnected()
         {
             return Task.CompletedTask;
         }

@@ -281,10 +281,6 @@ namespace Microsoft.AspNet.SignalR.Hosting
                     await ForEachHub(connection, h => h.OnConnected()).ConfigureAwait(false);
                     await WriteEvent(output, InitMessage(connection)).ConfigureAwait(false);
                 }
-                else if (action == "reconnect")
-                {
-                    await ForEachHub(connection, h => h.OnReconnected()).ConfigureAwait(false);
-                }
 
                 while (!connection.Aborted)
                 {
@@ -311,8 +307,6 @@ namespace Microsoft.AspNet.SignalR.Hosting
                 await WriteJson(response, JObject.Parse(InitMessage(connection))).ConfigureAwait(false);
                 return;
             }
-            if (action == "reconnect")
-                await ForEachHub(connection, h => h.OnReconnected()).ConfigureAwait(false);
 
             Interlocked.Increment(ref connection.ActiveTransports);
             try
