@@ -60,12 +60,12 @@ namespace Client.Windows.Common.Services.ChatService
         }
 
         /// <summary>
-        /// Null when the account has no such channel (or only an archived one).
+        /// Null when the account has no such channel.
         /// </summary>
         private async Task<Channel> GetChannelAsync(string name)
         {
             var channels = await _chatProvider.GetChannelsAsync();
-            return channels?.FirstOrDefault(c => !c.IsArchived && string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
+            return channels?.FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
         }
     }
 
