@@ -124,10 +124,11 @@ namespace Pelteno.ContainerManager.Bundles
 
         public override void setFileProperties(string filePath, AttributeSet properties)
         {
+            var existing = FindEntry(filePath);
             var data = new MemoryStream();
-            using (var input = _zip.GetInputStream(FindEntry(filePath)))
+            using (var input = _zip.GetInputStream(existing))
                 input.CopyTo(data);
-            var entry = new ZipEntry(FindEntry(filePath).Name) { Comment = Convert.ToBase64String(encodeAttributes(properties)) };
+            var entry = new ZipEntry(existing.Name) { Comment = Convert.ToBase64String(encodeAttributes(properties)) };
             _zip.BeginUpdate();
             _zip.Add(new BytesDataSource(data.ToArray()), entry);
             _zip.CommitUpdate();
