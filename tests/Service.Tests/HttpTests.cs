@@ -66,6 +66,35 @@ namespace Service.Tests
         }
 
         [Fact]
+        public async Task StopAllDownloadsKeepsTheAccountsLeasesAndTakesThemOffline()
+        {
+            using (var f = new ServiceFixture())
+            using (var http = new HttpClient { BaseAddress = new Uri(Url) })
+            {
+                var server = new WebServer(f.Service, new Uri(Url));
+                server.Start();
+                try
+                {
+                    Assert.Equal(WebServer.StartState.Success, server.GetStartupState());
+                    http.DefaultRequestHeaders.Add("X-Access-Token", await SignIn(http));
+                    Assert.True((await http.PostAsync("api/triggers/update_profile", Json(null))).IsSuccessStatusCode);
+                    var patch = new HttpRequestMessage(new HttpMethod("PATCH"), "api/leases/lease-1") { Content = Json(new PatchLeaseRequest { AvaialableOffline = true }) };
+                    Assert.Equal(HttpStatusCode.OK, (await http.SendAsync(patch)).StatusCode);
+
+                    Assert.True((await http.PostAsync("api/triggers/stop_download", Json(null))).IsSuccessStatusCode);
+
+                    var leases = JsonConvert.DeserializeObject<Lease[]>(await http.GetStringAsync("api/leases"));
+                    Assert.Equal(new[] { "lease-1", "lease-2" }, leases.Select(l => l.Id).OrderBy(id => id));
+                    Assert.All(leases, l => Assert.False(l.AvailableOffline));
+                }
+                finally
+                {
+                    server.Stop();
+                }
+            }
+        }
+
+        [Fact]
         public async Task LeaseChangeReachesTheAccountsSignalRClient()
         {
             using (var f = new ServiceFixture())

@@ -42,9 +42,10 @@ namespace ContentService.Controllers
             return new AuthController(_service.Data.All.Profiles, _service.Sessions, _service.TokenGenerator);
         }
 
-        public async Task<MaintanceController> GetMaintanceController()
+        public async Task<MaintanceController> GetMaintanceController(string accountId = null)
         {
-            return new MaintanceController(_service.Data.All.Profiles, _service.Data.All.Leases, _service.WorkersPool);
+            var leases = accountId == null ? _service.Data.All.Leases : (await GetOwnedData(accountId)).Leases;
+            return new MaintanceController(_service.Data.All.Profiles, leases, _service.WorkersPool);
         }
 
         public async Task<ProfilesController> GetProfilesController()

@@ -48,7 +48,7 @@ namespace ContentService.WebApplication.WebApi
             {
                 Portable.Entities.SessionContext context = await WebServer.GetClientSessionContext(this);
 
-                Controllers.MaintanceController controller = await WebServer.GetServiceReference(this).Controllers.GetMaintanceController();
+                Controllers.MaintanceController controller = await WebServer.GetServiceReference(this).Controllers.GetMaintanceController(context.AccountId);
                 await controller.StopAllWorkers();
             }
             catch (NotFoundContentServiceException exception)
