@@ -41,6 +41,43 @@ namespace Service.Tests
         }
 
         /// <summary>
+        /// A lease taken off the device loses its bundle's storage record and worker on the next
+        /// unlink run; the covers stay; taking it offline again brings the bundle back.
+        /// </summary>
+        [Fact]
+        public async Task LeaseTakenOffTheDeviceDropsItsBundle()
+        {
+            using (var f = new ServiceFixture())
+            {
+                await CloudFixture.RegisterProfile(f.Service);
+                await (await f.Service.Controllers.GetTriggersController(CloudFixture.AccountId)).UpdateAccountProfile();
+                var leases = await f.Service.Controllers.GetLeasesController(CloudFixture.AccountId);
+                var bundles = await f.Service.Controllers.GetBundlesController();
+                var files = f.Database.GetStorageFileTable();
+                Func<Task<bool>> kept = async () => await files.Select("res-bundle-1") != null
+                    && (await bundles.GetAvailableBundles(new[] { "catalog-1" })).Length == 1;
+                Func<Task<bool>> bundleWorker = async () => (await (await f.Service.Controllers.GetMaintanceController()).GetWorkersInfo())
+                    .Any(w => w.EntityKind == DownloadEntityKind.CONTENT_BUNDLE);
+
+                await leases.Patch("lease-1", new PatchLeaseRequest { AvaialableOffline = true });
+                await f.Service.StartScheduler();
+                Assert.True(await WaitFor(kept));
+                await f.Service.StopScheduler();
+
+                await leases.Patch("lease-1", new PatchLeaseRequest { AvaialableOffline = false });
+                await f.Service.StartScheduler();
+                Assert.True(await WaitFor(async () => await files.Select("res-bundle-1") == null && !await bundleWorker()));
+                Assert.NotNull(await files.Select("res-cover-1"));
+                await f.Service.StopScheduler();
+
+                await leases.Patch("lease-1", new PatchLeaseRequest { AvaialableOffline = true });
+                await f.Service.StartScheduler();
+                Assert.True(await WaitFor(kept));
+                await f.Service.StopScheduler();
+            }
+        }
+
+        /// <summary>
         /// The scheduler fetches the offline lease's bundle, downloads it with a valid checksum and
         /// serves its entries; after a restart a damaged file is found by its checksum and fetched again.
         /// </summary>

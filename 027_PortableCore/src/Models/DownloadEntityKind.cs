@@ -11,13 +11,13 @@ namespace Portable.Core.Models
         Bundle,
         SoftwareKey,
         Cover,
-        ProductsCatalog,
         Application,
         Image,
         SIGNATURE_BUNDLE = Signature,
         LICENSE = License,
         CONTENT_BUNDLE = Bundle,
         SOFTWARE_KEY = SoftwareKey,
-        COVER = Cover
+        COVER = Cover,
+        ProductsCatalog = Bundle
     }
 }
