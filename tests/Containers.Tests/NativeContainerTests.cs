@@ -80,6 +80,29 @@ namespace Containers.Tests
         }
 
         [Fact]
+        public void EntriesPastTheFirstTableBlockKeepTheirSlots()
+        {
+            var path = TempFile(".ares");
+            var names = Enumerable.Range(0, 300).Select(i => "file" + i).ToArray();
+            using (var provider = new FileDataProvider(path, BundleOpenMode.CreateNew, BundleAccessMode.ReadWrite, BundleShareMode.None, null))
+                foreach (var name in names)
+                    using (var s = provider.CreateDataEntryStream(provider.AppendEntry(name), BundleAccessMode.Write))
+                        s.Write(Encoding.UTF8.GetBytes(Content(name)), 0, Content(name).Length);
+
+            using (var provider = new FileDataProvider(path, BundleOpenMode.Open, BundleAccessMode.ReadWrite, BundleShareMode.None, null))
+            {
+                var entries = provider.GetEntryList();
+                Assert.Equal(names, entries.Select(e => e.Path).ToArray());
+                foreach (var entry in entries)
+                    using (var s = provider.CreateDataEntryStream(entry, BundleAccessMode.Read))
+                        Assert.Equal(Content(entry.Path), new StreamReader(s).ReadToEnd());
+                provider.DeleteEntry(entries[200]);
+                provider.AppendEntry("new");
+                Assert.Equal(names.Take(200).Concat(new[] { "new" }).Concat(names.Skip(201)), provider.GetEntryList().Select(e => e.Path));
+            }
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task SynchronizedAsyncCallsReleaseTheLock()
         {
             var path = WriteContainer(TempFile(".ares"));

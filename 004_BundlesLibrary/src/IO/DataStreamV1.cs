@@ -409,9 +409,10 @@ namespace BundlesLibrary.IO
 
 			var seekable = new Seekable(_offsetToStream);
 
-			// Looks for the first free (Deleted) slot in the tables, so that an existing slot is
-			// reused before the table grows.
-			IEntryInformation[] entryInformations = ReadEntryInformation(seekable, 0, 1, structure => structure.Flags == TableEntryStructure.BundleEntryFlag.Deleted, structure => string.Empty, cancellationToken, null);
+			// Looks for the first free (Deleted) slot in every block of the table chain, so that an
+			// existing slot is reused before the table grows. The walk leaves seekable at the end
+			// of the last table block, where a new region is linked.
+			IEntryInformation[] entryInformations = ReadEntryInformation(seekable, 0, null, structure => structure.Flags == TableEntryStructure.BundleEntryFlag.Deleted, structure => string.Empty, cancellationToken, null);
 
 			// Cancellation returns null before anything has been written, so the bundle is
 			// unchanged.
@@ -436,7 +437,7 @@ namespace BundlesLibrary.IO
 				long firstEntryOffset;
 				// With no free slot, a new region of BundleFileEntriesCapacity placeholders is
 				// appended to the table chain.
-				AppendEmptyEntryTable(seekable, _offsetToStream, null, out firstEntryOffset);
+				AppendEmptyEntryTable(seekable, seekable.DataBlockOffset, null, out firstEntryOffset);
 				// Restores the position saved before the region was appended, so the next write
 				// lands at the start of the appended slots.
 				seekable.PopPosition();
