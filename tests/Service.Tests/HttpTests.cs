@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -8,7 +9,9 @@ using ContentService.WebApplication;
 using DalraRex;
 using Microsoft.AspNet.SignalR.Client;
 using Newtonsoft.Json;
+using Portable.Core.Enums;
 using Portable.Core.Models;
+using Portable.Core.Models.Requests;
 using Xunit;
 
 namespace Service.Tests
@@ -19,23 +22,51 @@ namespace Service.Tests
     public class HttpTests : IClassFixture<CloudFixture>
     {
         private const string Url = "http://localhost:60219/";
+        private readonly CloudFixture _cloud;
 
-        private static StringContent Json(object body)
+        public HttpTests(CloudFixture cloud)
+        {
+            _cloud = cloud;
+        }
+
+        internal static StringContent Json(object body)
         {
             return new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
         }
 
-        private static async Task<string> SignIn(HttpClient http)
+        internal static async Task<string> SignIn(HttpClient http, AuthStub stub = null)
         {
             var cloudToken = await CloudFixture.SignIn();
             var created = await http.PostAsync("api/profiles", Json(new PostProfileRequest
             {
                 AccountId = CloudFixture.AccountId, ObbetroToken = cloudToken, ClientSecret = "<client-secret>", ClientId = "<client-id>",
-                AuthorizationInfo = new AuthStub()
+                AuthorizationInfo = stub ?? new AuthStub()
             }));
             Assert.Equal(HttpStatusCode.OK, created.StatusCode);
             var auth = await http.PostAsync("auth/token", Json(new PostAuthorizationRequest { AccountId = CloudFixture.AccountId, ObbetroToken = cloudToken }));
             return JsonConvert.DeserializeObject<AuthorizationResult>(await auth.Content.ReadAsStringAsync()).Token;
+        }
+
+        /// <summary>
+        /// Runs the body against a fresh service behind the web server.
+        /// </summary>
+        internal static async Task Serve(Func<HttpClient, Task> body)
+        {
+            using (var f = new ServiceFixture())
+            using (var http = new HttpClient { BaseAddress = new Uri(Url) })
+            {
+                var server = new WebServer(f.Service, new Uri(Url));
+                server.Start();
+                try
+                {
+                    Assert.Equal(WebServer.StartState.Success, server.GetStartupState());
+                    await body(http);
+                }
+                finally
+                {
+                    server.Stop();
+                }
+            }
         }
 
         [Fact]
@@ -127,5 +158,91 @@ namespace Service.Tests
                 }
             }
         }
+
+        [Fact]
+        public Task PasswordProfileSignsInAndIsRemoved() => Serve(async http =>
+        {
+            await SignIn(http, new AuthStub { Type = AuthorizationType.UserPassword, Password = "pass-1" });
+            Func<string, Task<HttpResponseMessage>> signIn = password =>
+                http.PostAsync("auth/token", Json(new PostAuthorizationRequest { AccountId = CloudFixture.AccountId, Password = password }));
+            Assert.Equal(HttpStatusCode.Unauthorized, (await signIn("wrong")).StatusCode);
+            var auth = await signIn("pass-1");
+            Assert.Equal(HttpStatusCode.OK, auth.StatusCode);
+            http.DefaultRequestHeaders.Add("X-Access-Token", JsonConvert.DeserializeObject<AuthorizationResult>(await auth.Content.ReadAsStringAsync()).Token);
+            Assert.True(JsonConvert.DeserializeObject<Profile>(await http.GetStringAsync("api/profiles/me")).HasPassword);
+
+            Assert.Equal(HttpStatusCode.NoContent, (await http.DeleteAsync("api/profiles/" + CloudFixture.AccountId)).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync("api/profiles/me")).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await http.DeleteAsync("api/profiles/" + CloudFixture.AccountId)).StatusCode);
+        });
+
+        [Fact]
+        public Task InvalidatedTokensFailTheNextUpdateAndInvalidateTheProfile() => Serve(async http =>
+        {
+            http.DefaultRequestHeaders.Add("X-Access-Token", await SignIn(http));
+            Assert.Equal(HttpStatusCode.NoContent, (await http.PostAsync("api/state/invalidate_tokens", Json(null))).StatusCode);
+            Assert.True((await http.PostAsync("api/triggers/update_profile", Json(null))).IsSuccessStatusCode);
+            Assert.False(JsonConvert.DeserializeObject<Profile>(await http.GetStringAsync("api/profiles/me")).IsValid);
+        });
+
+        /// <summary>
+        /// A message added to a tracked channel reaches the cloud's channel on the next sync, and so does its removal.
+        /// </summary>
+        [Fact]
+        public Task ChatMessageAndItsRemovalReachTheCloudChannel() => Serve(async http =>
+        {
+            http.DefaultRequestHeaders.Add("X-Access-Token", await SignIn(http));
+            var track = new HttpRequestMessage(new HttpMethod("PATCH"), "api/chat/set_track/channel-1") { Content = Json(new PostChatChannelTrackingRequest { Enabled = true }) };
+            Assert.True((await http.SendAsync(track)).IsSuccessStatusCode);
+            var added = await http.PostAsync("api/chat/messages/channel-1", Json(new PostChatCreateMessagesRequest { Body = "Hello, group" }));
+            var id = JsonConvert.DeserializeObject<ChannelMessage>(await added.Content.ReadAsStringAsync()).Id;
+
+            var cloudToken = await CloudFixture.SignIn();
+            Func<Task<ChannelMessage>> synced = async () =>
+            {
+                Assert.True((await http.PostAsync("api/chat/force_update", Json(new PostChatForceUpdateRequest { TrackingChannelsUpdate = true }))).IsSuccessStatusCode);
+                using (var cloud = new HttpClient())
+                {
+                    cloud.DefaultRequestHeaders.Add("X-Access-Token", cloudToken.Value);
+                    cloud.DefaultRequestHeaders.Add("X-Account", CloudFixture.AccountId);
+                    var messages = await cloud.GetStringAsync(ConfigurationManager.AppSettings["SocialRoot"] + "/channelMessages");
+                    return JsonConvert.DeserializeObject<ChannelMessage[]>(messages).Single(m => m.Id == id);
+                }
+            };
+            var message = await synced();
+            Assert.Equal(new[] { "channel-1", "Hello, group" }, new[] { message.Channel, message.Body });
+            Assert.Null(message.DeletedAt);
+
+            Assert.True((await http.DeleteAsync("api/chat/messages/" + id)).IsSuccessStatusCode);
+            Assert.NotNull((await synced()).DeletedAt);
+        });
+
+        [Fact]
+        public Task VendorUsageReachesTheCloud() => Serve(async http =>
+        {
+            var log = new VendorUsageLog { OS = "Linux", OSVersion = "6.1", DeviceModel = "test-box-" + Guid.NewGuid().ToString("N") };
+            Assert.True((await http.PostAsync("api/stat/vendor", Json(log))).IsSuccessStatusCode);
+            Assert.Contains(_cloud.Server.VendorUsage, v => v.DeviceModel == log.DeviceModel && v.OS == "Linux" && v.OSVersion == "6.1");
+            Assert.Equal(HttpStatusCode.BadRequest, (await http.PostAsync("api/stat/vendor", new StringContent("", Encoding.UTF8, "application/json"))).StatusCode);
+        });
+    }
+
+    /// <summary>
+    /// A class of its own, so a stand-in of its own: the activated code adds leases there that the other tests don't expect.
+    /// </summary>
+    public class ActivationHttpTests : IClassFixture<CloudFixture>
+    {
+        [Fact]
+        public Task PackageCodeAddsItsLeasesOnce() => HttpTests.Serve(async http =>
+        {
+            http.DefaultRequestHeaders.Add("X-Access-Token", await HttpTests.SignIn(http));
+            Func<string, Task<HttpResponseMessage>> activate = code => http.PostAsync("api/triggers/activate_code", HttpTests.Json(new PostActivateCodeRequest { Code = code }));
+
+            Assert.True((await activate("CODE-1111-2222")).IsSuccessStatusCode);
+            var leases = JsonConvert.DeserializeObject<Lease[]>(await http.GetStringAsync("api/leases"));
+            Assert.Equal(new[] { "catalog-1", "catalog-1", "catalog-2", "catalog-2" }, leases.Select(l => l.Catalog.Id).OrderBy(id => id));
+            Assert.Equal(HttpStatusCode.Forbidden, (await activate("CODE-1111-2222")).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, (await activate("")).StatusCode);
+        });
     }
 }
