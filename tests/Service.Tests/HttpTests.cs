@@ -70,94 +70,55 @@ namespace Service.Tests
         }
 
         [Fact]
-        public async Task ProfileRegistersSignsInAndAnswersWithItsToken()
+        public Task ProfileRegistersSignsInAndAnswersWithItsToken() => Serve(async http =>
         {
-            using (var f = new ServiceFixture())
-            using (var http = new HttpClient { BaseAddress = new Uri(Url) })
-            {
-                var server = new WebServer(f.Service, new Uri(Url));
-                server.Start();
-                try
-                {
-                    Assert.Equal(WebServer.StartState.Success, server.GetStartupState());
-                    var token = await SignIn(http);
+            var token = await SignIn(http);
 
-                    Assert.Contains(CloudFixture.AccountId, await http.GetStringAsync("api/profiles"));
-                    Assert.Equal(HttpStatusCode.Unauthorized, (await http.GetAsync("api/profiles/me")).StatusCode);
-                    http.DefaultRequestHeaders.Add("X-Access-Token", token);
-                    var me = JsonConvert.DeserializeObject<Profile>(await http.GetStringAsync("api/profiles/me"));
-                    Assert.Equal(CloudFixture.AccountId, me.AccountId);
-                    Assert.Equal(HttpStatusCode.NoContent, (await http.PostAsync("api/state/ping", Json(null))).StatusCode);
-                }
-                finally
-                {
-                    server.Stop();
-                }
-            }
+            Assert.Contains(CloudFixture.AccountId, await http.GetStringAsync("api/profiles"));
+            Assert.Equal(HttpStatusCode.Unauthorized, (await http.GetAsync("api/profiles/me")).StatusCode);
+            http.DefaultRequestHeaders.Add("X-Access-Token", token);
+            var me = JsonConvert.DeserializeObject<Profile>(await http.GetStringAsync("api/profiles/me"));
+            Assert.Equal(CloudFixture.AccountId, me.AccountId);
+            Assert.Equal(HttpStatusCode.NoContent, (await http.PostAsync("api/state/ping", Json(null))).StatusCode);
+        });
+
+        private static Task<HttpResponseMessage> SetOffline(HttpClient http, string leaseId)
+        {
+            return http.SendAsync(new HttpRequestMessage(new HttpMethod("PATCH"), "api/leases/" + leaseId) { Content = Json(new PatchLeaseRequest { AvaialableOffline = true }) });
         }
 
         [Fact]
-        public async Task StopAllDownloadsKeepsTheAccountsLeasesAndTakesThemOffline()
+        public Task StopAllDownloadsKeepsTheAccountsLeasesAndTakesThemOffline() => Serve(async http =>
         {
-            using (var f = new ServiceFixture())
-            using (var http = new HttpClient { BaseAddress = new Uri(Url) })
-            {
-                var server = new WebServer(f.Service, new Uri(Url));
-                server.Start();
-                try
-                {
-                    Assert.Equal(WebServer.StartState.Success, server.GetStartupState());
-                    http.DefaultRequestHeaders.Add("X-Access-Token", await SignIn(http));
-                    Assert.True((await http.PostAsync("api/triggers/update_profile", Json(null))).IsSuccessStatusCode);
-                    var patch = new HttpRequestMessage(new HttpMethod("PATCH"), "api/leases/lease-1") { Content = Json(new PatchLeaseRequest { AvaialableOffline = true }) };
-                    Assert.Equal(HttpStatusCode.OK, (await http.SendAsync(patch)).StatusCode);
+            http.DefaultRequestHeaders.Add("X-Access-Token", await SignIn(http));
+            Assert.True((await http.PostAsync("api/triggers/update_profile", Json(null))).IsSuccessStatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await SetOffline(http, "lease-1")).StatusCode);
 
-                    Assert.True((await http.PostAsync("api/triggers/stop_download", Json(null))).IsSuccessStatusCode);
+            Assert.True((await http.PostAsync("api/triggers/stop_download", Json(null))).IsSuccessStatusCode);
 
-                    var leases = JsonConvert.DeserializeObject<Lease[]>(await http.GetStringAsync("api/leases"));
-                    Assert.Equal(new[] { "lease-1", "lease-2" }, leases.Select(l => l.Id).OrderBy(id => id));
-                    Assert.All(leases, l => Assert.False(l.AvailableOffline));
-                }
-                finally
-                {
-                    server.Stop();
-                }
-            }
-        }
+            var leases = JsonConvert.DeserializeObject<Lease[]>(await http.GetStringAsync("api/leases"));
+            Assert.Equal(new[] { "lease-1", "lease-2" }, leases.Select(l => l.Id).OrderBy(id => id));
+            Assert.All(leases, l => Assert.False(l.AvailableOffline));
+        });
 
         [Fact]
-        public async Task LeaseChangeReachesTheAccountsSignalRClient()
+        public Task LeaseChangeReachesTheAccountsSignalRClient() => Serve(async http =>
         {
-            using (var f = new ServiceFixture())
-            using (var http = new HttpClient { BaseAddress = new Uri(Url) })
+            http.DefaultRequestHeaders.Add("X-Access-Token", await SignIn(http));
+            Assert.True((await http.PostAsync("api/triggers/update_profile", Json(null))).IsSuccessStatusCode);
+
+            var changed = new TaskCompletionSource<Lease[]>();
+            using (var connection = new HubConnection(Url, "AccountId=" + CloudFixture.AccountId))
             {
-                var server = new WebServer(f.Service, new Uri(Url));
-                server.Start();
-                try
-                {
-                    Assert.Equal(WebServer.StartState.Success, server.GetStartupState());
-                    http.DefaultRequestHeaders.Add("X-Access-Token", await SignIn(http));
-                    Assert.True((await http.PostAsync("api/triggers/update_profile", Json(null))).IsSuccessStatusCode);
+                connection.CreateHubProxy("WebServerEventHub").On("LeaseChanged", (Lease[] leases) => changed.TrySetResult(leases));
+                await connection.Start();
 
-                    var changed = new TaskCompletionSource<Lease[]>();
-                    using (var connection = new HubConnection(Url, "AccountId=" + CloudFixture.AccountId))
-                    {
-                        connection.CreateHubProxy("WebServerEventHub").On("LeaseChanged", (Lease[] leases) => changed.TrySetResult(leases));
-                        await connection.Start();
+                Assert.Equal(HttpStatusCode.OK, (await SetOffline(http, "lease-1")).StatusCode);
 
-                        var patch = new HttpRequestMessage(new HttpMethod("PATCH"), "api/leases/lease-1") { Content = Json(new PatchLeaseRequest { AvaialableOffline = true }) };
-                        Assert.Equal(HttpStatusCode.OK, (await http.SendAsync(patch)).StatusCode);
-
-                        Assert.Same(changed.Task, await Task.WhenAny(changed.Task, Task.Delay(15000)));
-                        Assert.True((await changed.Task).Single(l => l.Id == "lease-1").AvailableOffline);
-                    }
-                }
-                finally
-                {
-                    server.Stop();
-                }
+                Assert.Same(changed.Task, await Task.WhenAny(changed.Task, Task.Delay(15000)));
+                Assert.True((await changed.Task).Single(l => l.Id == "lease-1").AvailableOffline);
             }
-        }
+        });
 
         [Fact]
         public Task PasswordProfileSignsInAndIsRemoved() => Serve(async http =>
