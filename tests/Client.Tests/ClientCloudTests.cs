@@ -23,7 +23,7 @@ namespace Client.Tests
         public CloudFixture()
         {
             var port = new Uri(ConfigurationManager.AppSettings["IdRoot"]).Port;
-            // The seed data, with the account's bookmarks and notes channels added.
+            // A copy of the seed data, with a key of this device.
             var data = Path.Combine(Path.GetTempPath(), "client-cloud-" + Guid.NewGuid().ToString("N"));
             var seed = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloud-data");
             foreach (var file in Directory.GetFiles(seed, "*", SearchOption.AllDirectories))
@@ -32,10 +32,6 @@ namespace Client.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(file, target);
             }
-            var channels = File.ReadAllText(Path.Combine(data, "channels.json")).TrimEnd().TrimEnd(']');
-            File.WriteAllText(Path.Combine(data, "channels.json"), channels +
-                ", { \"id\": \"channel-bookmarks\", \"name\": \"bookmarks\", \"owner\": \"account-1\", \"admins\": [ \"user-1\" ], \"users\": [ \"user-1\" ], \"groups\": [], \"archived\": false }" +
-                ", { \"id\": \"channel-notes\", \"name\": \"notes\", \"owner\": \"account-1\", \"admins\": [ \"user-1\" ], \"users\": [ \"user-1\" ], \"groups\": [], \"archived\": false } ]");
             // A software key of this device, as the cloud would hold it once created for it.
             File.WriteAllText(Path.Combine(data, "keys.json"), "[ { \"id\": \"key-1\", \"number\": \"00000001\", \"deviceName\": \"test\", \"deviceId\": \"" +
                 Convert.ToBase64String(Pelteno.ContainerManager.V2.SkV2Api.GetDeviceInfoBytes()) + "\", \"user\": { \"id\": \"user-1\" } } ]");

@@ -104,7 +104,7 @@ namespace Cloud.Tests
         public async Task ChatBulkCreateThenFilteredPull()
         {
             var chat = ObbetroApi.GetChatApi(await SignIn());
-            var channel = (await chat.GetChannels()).Single();
+            var channel = (await chat.GetChannels()).Single(c => c.Name == "Reading group");
             var since = (await chat.GetMessages(channel.Id, null)).Max(m => m.UpdatedAt);
             var message = new ChannelMessage { Id = Guid.NewGuid().ToString("N"), Channel = channel.Id, Uri = "catalog-1", Body = "A note", Options = new EpubMessageOptions { Text = "note", Start = 3, Length = 4 } };
 
