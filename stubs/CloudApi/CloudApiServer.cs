@@ -3,8 +3,9 @@
 // routes that the content service and the client libraries call, on one port, each root under its own path prefix:
 //   IdRoot = http://127.0.0.1:P/id, DistributionRoot = .../ds/api, StorageRoot = .../storage/api,
 //   StatRoot = .../stats/api, SocialRoot = .../social/api.
-// State is kept in memory, seeded from the JSON files of the data folder (002 DalraRex models). It also stands for the
-// licence server: every licence and signature request is refused (403). Its browser sign-in page is a plain stand-in.
+// State is kept in memory, seeded from the JSON files of the data folder (002 DalraRex models); the data of a key that it
+// creates is a file in a temporary folder, removed when it stops. It also stands for the licence server: every licence
+// and signature request is refused (403). Its browser sign-in page is a plain stand-in.
 // Start: mono CloudApi.exe --port P --data DIR
 using System;
 using System.Collections.Generic;
@@ -57,6 +58,7 @@ namespace CloudApi
         readonly object _sync = new object();
         readonly HttpListener _listener = new HttpListener();
         readonly string _dataDir;
+        readonly string _keyDir = Path.Combine(Path.GetTempPath(), "cloudapi-keys-" + NewId());   // the created keys' data
         Thread _loop;
         DateTime _lastNow = DateTime.MinValue;
 
@@ -145,6 +147,7 @@ namespace CloudApi
         public void Dispose()
         {
             try { _listener.Stop(); _listener.Close(); } catch (ObjectDisposedException) { }
+            if (Directory.Exists(_keyDir)) Directory.Delete(_keyDir, true);
         }
 
         void Handle(HttpListenerContext ctx)
@@ -446,6 +449,7 @@ namespace CloudApi
             return Expand(lease, r);
         }
 
+        /// <summary>A key of the given device, its body a storage file of random bytes standing for the key material.</summary>
         SoftwareKey CreateKey(Request r)
         {
             AccountOf(r);
@@ -458,8 +462,16 @@ namespace CloudApi
                 Number = (_keys.Count + 1).ToString("D8"),
                 DeviceId = body.DeviceId,
                 DeviceName = body.DeviceName,
-                User = new User { Id = user.Id, Nickname = user.Nickname }
+                User = new User { Id = user.Id, Nickname = user.Nickname },
+                Body = "res-key-" + NewId()
             };
+            var data = new byte[256];
+            using (var random = RandomNumberGenerator.Create())
+                random.GetBytes(data);
+            Directory.CreateDirectory(_keyDir);
+            var path = Path.Combine(_keyDir, key.Body);
+            File.WriteAllBytes(path, data);
+            _files[key.Body] = new StorageFile { ResourceId = key.Body, Name = key.Number + ".key", Path = path, Type = "application/octet-stream" };
             _keys.Add(key);
             return key;
         }

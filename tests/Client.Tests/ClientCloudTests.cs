@@ -23,19 +23,7 @@ namespace Client.Tests
         public CloudFixture()
         {
             var port = new Uri(ConfigurationManager.AppSettings["IdRoot"]).Port;
-            // A copy of the seed data, with a key of this device.
-            var data = Path.Combine(Path.GetTempPath(), "client-cloud-" + Guid.NewGuid().ToString("N"));
-            var seed = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloud-data");
-            foreach (var file in Directory.GetFiles(seed, "*", SearchOption.AllDirectories))
-            {
-                var target = Path.Combine(data, file.Substring(seed.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            // A software key of this device, as the cloud would hold it once created for it.
-            File.WriteAllText(Path.Combine(data, "keys.json"), "[ { \"id\": \"key-1\", \"number\": \"00000001\", \"deviceName\": \"test\", \"deviceId\": \"" +
-                Convert.ToBase64String(Pelteno.ContainerManager.V2.SkV2Api.GetDeviceInfoBytes()) + "\", \"user\": { \"id\": \"user-1\" } } ]");
-            Server = new CloudApiServer(port, data);
+            Server = new CloudApiServer(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloud-data"));
             Server.Start();
             Compose();
         }

@@ -12,6 +12,9 @@ using ContentService.WebApplication;
 using ContentService.Service;
 using ContentService.WindowsPlatform;
 using MvvmCross.Platform;
+using Pelteno.ContainerManager.V2;
+using PelmeMex;
+using PelmeMex.Interfaces;
 using Portable.Core.Models;
 using Xunit;
 
@@ -55,6 +58,12 @@ namespace Client.Tests
         }
     }
 
+    class CloudAuth : IAuthDataProvider
+    {
+        public AccessToken Token { get; set; }
+        public Account Account { get; set; }
+    }
+
     [Collection("Client")]
     public class ClientServiceTests : IClassFixture<ServiceFixture>
     {
@@ -83,6 +92,9 @@ namespace Client.Tests
             var client = await SignIn();
             Assert.True(client.AuthorizationProvider.IsAuthorized);
             Assert.Equal("account-1", client.AuthorizationProvider.Profile.AccountId);
+            // A software key created for this device at the cloud, with its data there.
+            var cloud = ObbetroApi.GetClientApi(new CloudAuth { Token = client.AppState.Token, Account = client.CurrentAccount.Account });
+            var created = await cloud.CreateKey(Convert.ToBase64String(SkV2Api.GetDeviceInfoBytes()), "test");
 
             var leaseAdded = new TaskCompletionSource<LeaseChangedEventArgs>();
             client.EventMonitor.LeaseAdded += (s, e) => leaseAdded.TrySetResult(e);
@@ -98,8 +110,12 @@ namespace Client.Tests
                 await Task.Delay(1000);
             Assert.True(cover, "cover");
 
-            // The same sync brings the account's software keys; binding one goes to the cloud.
+            // The same sync brings the account's software keys and their data; binding one goes to the cloud.
             var key = Assert.Single(await client.KeysProvider.Get());
+            byte[] data = null;
+            for (var i = 0; i < 15 && data == null; i++)
+                try { data = await client.KeysProvider.GetData(key.Number); } catch (ClientRestBaseException) { await Task.Delay(1000); }
+            Assert.Equal(new WebClient().DownloadData(await cloud.GetDownloadLink(created.Body)), data);
             Assert.Contains((await client.LeaseProvider.Bind("lease-2", key.Number)).Keys, k => k.Number == key.Number);
             Assert.DoesNotContain((await client.LeaseProvider.Unbind("lease-2", key.Number)).Keys ?? new SoftwareKey[0], k => k.Number == key.Number);
 
