@@ -38,6 +38,10 @@ namespace Pelteno.ContainerManager.DataEncoders
 
         public override void Close()
         {
+            if (_closed)
+                return;
+            _closed = true;
+
             if (_mode == CryptoStreamMode.Write)
             {
                 Flush();
@@ -275,5 +279,6 @@ namespace Pelteno.ContainerManager.DataEncoders
         private bool _endData;
         private long _position;
         private bool _afterSeek;
+        private bool _closed;
     }
 }
