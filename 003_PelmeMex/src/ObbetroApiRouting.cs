@@ -131,7 +131,7 @@ namespace PelmeMex
             }
 
             string query = string.Join("&", list);
-            return SocialRoot.RouteTo(string.Format("channelMessages?{0}", query));
+            return SocialRoot.RouteTo("channelMessages?{0}", query);
         }
 
     }
