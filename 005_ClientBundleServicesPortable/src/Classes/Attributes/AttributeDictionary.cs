@@ -64,7 +64,10 @@ namespace Client.BundleServices.Portable.Classes.Attributes
 
         public void Clear()
         {
-            _attributes.Clear();
+            lock (Lock)
+            {
+                _attributes.Clear();
+            }
         }
     }
 }
