@@ -38,15 +38,15 @@ namespace Client.BundleServices.Portable.Classes
         {
             var stream = base.Read();
 
-            if (stream.Length != Size && Size > 0)
-            {
-                stream.SetLength(Size);
-            }
-
             // Non-seekable streams are copied into memory so callers can always seek the result.
             if (!stream.CanSeek)
             {
-                return stream.ToMemoryStream(true);
+                stream = stream.ToMemoryStream(true);
+            }
+
+            if (stream.Length != Size && Size > 0)
+            {
+                stream.SetLength(Size);
             }
 
             return stream;
