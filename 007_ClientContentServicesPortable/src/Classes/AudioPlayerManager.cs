@@ -120,6 +120,7 @@ namespace Client.ContentServices.Portable.Classes
                 fragment.EndAt - fragment.StartAt < EpsilonInterval)
             {
                 OnCompleted();
+                return;
             }
 
             SeekToFragmentIfNeed(fragment.StartAt);
