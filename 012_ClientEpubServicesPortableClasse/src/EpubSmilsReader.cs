@@ -155,7 +155,8 @@ namespace Client.EpubServices.Portable.Classes
         }
 
         /// <summary>
-        /// Strips the last two characters as a unit suffix, so "12.5ms" gives 12.5; an absent
+        /// Parses a clock value or a timecount with an h, min, s or ms suffix (no suffix means
+        /// seconds) into milliseconds, so "12.5ms" gives 12.5 and "1.5s" gives 1500; an absent
         /// attribute gives 0.
         /// </summary>
         private double ConvertToSeconds(XAttribute xAttribute)
@@ -163,9 +164,26 @@ namespace Client.EpubServices.Portable.Classes
             if (xAttribute == null)
                 return 0;
 
-            string value = xAttribute.Value;
+            string value = xAttribute.Value.Trim();
             // The invariant culture makes "." the decimal point whatever the device locale.
-            return Double.Parse(value.Substring(0, value.Length - 2), CultureInfo.InvariantCulture);
+            if (value.Contains(":"))
+            {
+                double total = 0;
+                foreach (string part in value.Split(':'))
+                {
+                    total = total * 60 + Double.Parse(part, CultureInfo.InvariantCulture);
+                }
+                return total * 1000;
+            }
+            if (value.EndsWith("ms", StringComparison.Ordinal))
+                return Double.Parse(value.Substring(0, value.Length - 2), CultureInfo.InvariantCulture);
+            if (value.EndsWith("min", StringComparison.Ordinal))
+                return Double.Parse(value.Substring(0, value.Length - 3), CultureInfo.InvariantCulture) * 60000;
+            if (value.EndsWith("h", StringComparison.Ordinal))
+                return Double.Parse(value.Substring(0, value.Length - 1), CultureInfo.InvariantCulture) * 3600000;
+            if (value.EndsWith("s", StringComparison.Ordinal))
+                return Double.Parse(value.Substring(0, value.Length - 1), CultureInfo.InvariantCulture) * 1000;
+            return Double.Parse(value, CultureInfo.InvariantCulture) * 1000;
         }
     }
 }
