@@ -156,7 +156,7 @@ namespace Client.JavaScriptServices.Portable.WebContentProcessors.WebContentPosi
 			var index = calculatingItem.UriNumber - 1;
 			lock (_listLocker)
 			{
-				if (_list != null && index <= _list.Length - 1)
+				if (_list != null && index <= _list.Length - 1 && _list[index].Uri != null)
 				{
 					var d = _list[index];
 					// TotalPagesCount is the running total up to and including this document, so
@@ -174,7 +174,7 @@ namespace Client.JavaScriptServices.Portable.WebContentProcessors.WebContentPosi
 			}
 			else
 			{
-				// When there is no slot for this document, the item is only queued. The background
+				// When this document has not been counted yet, the item is only queued. The background
 				// pass works out its page when it reaches that document, and null is returned
 				// here.
 				_webCountingPagesProcessor.AddCalculatingItem(calculatingItem);
@@ -356,6 +356,7 @@ namespace Client.JavaScriptServices.Portable.WebContentProcessors.WebContentPosi
 			private readonly Uri[] _contentUries;
 			private readonly CancellationTokenSource _cancellationSource;
 			private readonly TaskCompletionSource<bool> _finishedTask;
+			private readonly SemaphoreSlim _browserLock = new SemaphoreSlim(1, 1);
 
 			private readonly Dictionary<string, WebContentPositionCalculatingItem> _calculatingItems;
 
@@ -422,17 +423,25 @@ namespace Client.JavaScriptServices.Portable.WebContentProcessors.WebContentPosi
 			private async Task<WebContentPositionCalculatedItem> CalculateItemAsync(int previousPageCount, WebContentPositionCalculatingItem calculatingItem, CancellationToken cancellationToken)
 			{
 				var uri = _contentUries[calculatingItem.UriNumber - 1];
-				var pagesCount = await LoadAndColumnizeAsync(uri, cancellationToken);
-				// Checked after each browser step so a cancelled request does not return a
-				// position for a page loaded by another caller.
-				cancellationToken.ThrowIfCancellationRequested();
+				await _browserLock.WaitAsync(cancellationToken);
+				try
+				{
+					var pagesCount = await LoadAndColumnizeAsync(uri, cancellationToken);
+					// Checked after each browser step so a cancelled request does not return a
+					// position for a page loaded by another caller.
+					cancellationToken.ThrowIfCancellationRequested();
 
-				var itemsCount = await _webContentColumnizer.ExecuteGoToUserSelection(calculatingItem.ItemStartIndex, calculatingItem.ItemLength, false);
-				cancellationToken.ThrowIfCancellationRequested();
+					var itemsCount = await _webContentColumnizer.ExecuteGoToUserSelection(calculatingItem.ItemStartIndex, calculatingItem.ItemLength, false);
+					cancellationToken.ThrowIfCancellationRequested();
 
-				// The item's page within the document, offset by the pages of the documents before
-				// it.
-				return new WebContentPositionCalculatedItem(previousPageCount + itemsCount, calculatingItem.Item);
+					// The item's page within the document, offset by the pages of the documents before
+					// it.
+					return new WebContentPositionCalculatedItem(previousPageCount + itemsCount, calculatingItem.Item);
+				}
+				finally
+				{
+					_browserLock.Release();
+				}
 			}
 
 			public void AddCalculatingItem(WebContentPositionCalculatingItem calculatingItem)
@@ -500,30 +509,42 @@ namespace Client.JavaScriptServices.Portable.WebContentProcessors.WebContentPosi
 
 						cancelationToken.ThrowIfCancellationRequested();
 
-						var pagesCount = await LoadAndColumnizeAsync(uri, cancelationToken);
-
-						cancelationToken.ThrowIfCancellationRequested();
-
-						WebContentPositionCalculatingItem[] array;
-						lock (_calculatingItems)
-						{
-							// Takes a snapshot under the lock, since items may be added or removed
-							// while the pages are being counted.
-							array = _calculatingItems.Where(s => s.Value.UriNumber == uriNumber).Select(s => s.Value).ToArray();
-						}
+						int pagesCount;
 #pragma warning disable 168
 						List<WebContentPositionCalculatedItem> pagesCounting = new List<WebContentPositionCalculatedItem>();
 #pragma warning restore 168
-
-						if (array.Length > 0)
+						await _browserLock.WaitAsync(cancelationToken);
+						try
 						{
+							pagesCount = await LoadAndColumnizeAsync(uri, cancelationToken);
 
-							// totalCount does not yet include this document's pages, so each
-							// item's page is the pages before the document plus its page within
-							// the document.
-							var itemPagesCounting = await CalculateItemsAsync(totalCount, array);
-							pagesCounting.AddRange(itemPagesCounting);
-							calculatedItemsList.AddRange(pagesCounting);
+							cancelationToken.ThrowIfCancellationRequested();
+
+							if (pagesCount < 0)
+								throw new TimeoutException("Columnizer did not report a page count in time");
+
+							WebContentPositionCalculatingItem[] array;
+							lock (_calculatingItems)
+							{
+								// Takes a snapshot under the lock, since items may be added or removed
+								// while the pages are being counted.
+								array = _calculatingItems.Where(s => s.Value.UriNumber == uriNumber).Select(s => s.Value).ToArray();
+							}
+
+							if (array.Length > 0)
+							{
+
+								// totalCount does not yet include this document's pages, so each
+								// item's page is the pages before the document plus its page within
+								// the document.
+								var itemPagesCounting = await CalculateItemsAsync(totalCount, array);
+								pagesCounting.AddRange(itemPagesCounting);
+								calculatedItemsList.AddRange(pagesCounting);
+							}
+						}
+						finally
+						{
+							_browserLock.Release();
 						}
 
 						// Added after the items are placed, so the next document's offset includes
