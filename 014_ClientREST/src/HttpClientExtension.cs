@@ -71,7 +71,7 @@ namespace Client.REST
         {
             // The Uri is turned back into a string and reparsed inside DoAsync; a null requestUri
             // throws NullReferenceException here rather than ArgumentNullException.
-            return await client.DoAsync(methodName: "PATCH", requestUri: requestUri.ToString(), content: content);
+            return await client.DoAsync(methodName: "PATCH", requestUri: requestUri.OriginalString, content: content);
         }
 
         /// <summary>Sends a http PATCH request.</summary>
@@ -103,7 +103,7 @@ namespace Client.REST
         {
             // Passing CancellationToken.None here behaves the same as the overload without a
             // token.
-            return await client.DoAsync(methodName: "PATCH", requestUri: requestUri.ToString(), content: content, cancellationToken: cancellationToken);
+            return await client.DoAsync(methodName: "PATCH", requestUri: requestUri.OriginalString, content: content, cancellationToken: cancellationToken);
         }
 
         /// <summary>Sends a http HEAD request.</summary>
@@ -124,7 +124,7 @@ namespace Client.REST
         {
             // ToString yields the unescaped form of the Uri, which is what gets reparsed into the
             // request.
-            return await client.DoAsync("HEAD", requestUri.ToString());
+            return await client.DoAsync("HEAD", requestUri.OriginalString);
         }
 
         /// <summary>Sends a http HEAD request.</summary>
@@ -156,7 +156,7 @@ namespace Client.REST
             System.Threading.CancellationToken cancellationToken)
         {
             // Same as the string overload, with a null Uri failing before any request is built.
-            return await client.DoAsync(methodName: "HEAD", requestUri: requestUri.ToString(), content: null, cancellationToken: cancellationToken);
+            return await client.DoAsync(methodName: "HEAD", requestUri: requestUri.OriginalString, content: null, cancellationToken: cancellationToken);
         }
     }
 }
