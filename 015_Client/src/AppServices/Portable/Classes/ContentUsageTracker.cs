@@ -42,9 +42,9 @@ namespace Client.AppServices.Portable.Classes
 
 		public async Task StartAsync(string uri, string title)
 		{
-			// Starting a new item closes the previous one first; that stop is not awaited.
+			// Starting a new item closes the previous one first; that stop is awaited.
 			if (Started)
-				StopAsync();
+				await StopAsync();
 
 			_title = title;
 
