@@ -112,8 +112,8 @@ namespace Client.Windows.Common.DataProviders
         // Определяет принадлежность адреса сайту магазина
         public bool IsSiteResource(Uri uri)
         {
-            var regex = new Regex(@"\S+://((portal|user|www|api)\.)?bookshop.example");
-            return regex.IsMatch(uri.ToString());
+            var regex = new Regex(@"^((portal|user|www|api)\.)?bookshop\.example$");
+            return regex.IsMatch(uri.Host);
         }
 
         // Определяет авторизованость сессии на сайте
@@ -165,6 +165,8 @@ namespace Client.Windows.Common.DataProviders
                         }
                     }
 
+                    using (response)
+                    {
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
                         var properties = new Dictionary<String, Object>();
@@ -238,6 +240,7 @@ namespace Client.Windows.Common.DataProviders
                     }
 
                     return new ResourceResult { Status = ResourceResultStatus.UnknownError };
+                    }
                 }
                 catch (WebException ex)
                 {
