@@ -257,12 +257,19 @@ namespace Client.Windows.Common.DataProviders
 			// Waits before asking for signatures, then polls twice more in the background, at
 			// about 15 s and 75 s. This lets signatures made for a new bundle show up. The
 			// background task is not awaited, so its errors are not observed.
+			try
+			{
 			await Task.Delay(11000);
 			await UpdateSignatures();			
 			// The old initialized bundle for this catalog and its signatures are dropped. The next
 			// lookup is then built from the newest bundle version.
 			await RemoveInitialized(ea.CatalogId);
 			await FindInitializedBundleFor(ea.CatalogId);
+			}
+			catch (Exception e)
+			{
+				Log.Error("Bundle added update error: {0}", e.Message);
+			}
 			Task.Run(async delegate {
 					await Task.Delay(15000);
 					await UpdateSignatures();
@@ -450,11 +457,11 @@ namespace Client.Windows.Common.DataProviders
 									// the same address at once would move each other's position.
 									if (remoteStream || plength >= MagicFileSizeForRemoteDataStream) // 130MB
 									{
-										// This provider is built with the range length but sits on
+										// This provider is built with the file length and sits on
 										// the whole file, and is cached under the address. A later
 										// request for the same address reuses the first stream and
 										// its length.
-										var provider = new BundlePartialDataProvider(this, catId, bundle.Id, plength, filePath, ks);
+										var provider = new BundlePartialDataProvider(this, catId, bundle.Id, flength, filePath, ks);
 										var cache = (int)Math.Max(2097152/*2M*/, Math.Min(20971520/*20M*/, plength / 10));
 										var uri = resourceUri;
 										if (!_cachedStreams.ContainsKey(uri))
@@ -591,7 +598,7 @@ namespace Client.Windows.Common.DataProviders
 
                     return new ResourceResult { Status = ResourceResultStatus.Ok, Address = resourceUri.ToString(), Properties = props };
 				}
-				var rDownload = new Regex(@"^lordarel://download/(?<catalogId>\w+)/$");
+				var rDownload = new Regex(@"^lordarel://download/(?<catalogId>[\w\-]+)/$");
 				if (rDownload.Match(resourceUri.ToString()).Success)
 				{
 					var props = new Dictionary<string, object> { { "type", "application/x-pelteno-waitcatalog" } };
@@ -640,7 +647,7 @@ namespace Client.Windows.Common.DataProviders
 			catch (Exception e)
 			{
 				Log.Error("Get bundle data error: {0}", e.Message);
-				return new byte[0];
+				throw;
 			}
 		}
 
@@ -690,7 +697,7 @@ namespace Client.Windows.Common.DataProviders
 			catch (Exception e)
 			{
 				Log.Error("Get bundle file partial data error: {0}", e.Message);
-				return new MemoryStream();
+				throw;
 			}
 		}
 
