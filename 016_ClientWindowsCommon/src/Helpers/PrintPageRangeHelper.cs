@@ -47,15 +47,15 @@ namespace Client.Windows.Common.Helpers
 				throw new ArgumentException("Value cannot be an empty collection.", nameof(printPageRanges));
 			}
 
-			var minFrom = printPageRanges.Min(r => r.From);
-			var maxTo = printPageRanges.Max(r => r.To);
+			var minFrom = printPageRanges.Min(r => r.From ?? firstPage);
+			var maxTo = printPageRanges.Max(r => r.To ?? pageCount);
 
 			var checkCurrentPageNumber = printPageRanges.CheckPrintAnyPageNumber(currentPageNumbers, firstPage, pageCount);
 
-			// Min and Max skip null bounds, so a null result means every range is open on that
-			// side. Example: From values 2 and 5 with firstPage 1 give a minimum page of 2.
-			var minimumPage = Math.Max(minFrom ?? firstPage, firstPage);
-			var maximumPage = Math.Min(maxTo ?? pageCount, pageCount);
+			// A null bound counts as firstPage or pageCount, so any range open on that side
+			// reaches the page limit. Example: From values 2 and 5 with firstPage 1 give a minimum page of 2.
+			var minimumPage = Math.Max(minFrom, firstPage);
+			var maximumPage = Math.Min(maxTo, pageCount);
 
 			settings.MinimumPage = minimumPage;
 			settings.MaximumPage = maximumPage;
