@@ -60,7 +60,16 @@ namespace Client.Windows.Common
 					return;
 				
 				// The writer lock is held across this fetch, so readers wait until it finishes.
-				SoftwareKey key = await _keysProvider.Get (e.Number).ConfigureAwait(true);
+				SoftwareKey key;
+				try
+				{
+					key = await _keysProvider.Get (e.Number).ConfigureAwait(true);
+				}
+				catch (Exception ex)
+				{
+					Log.Error("KeysManager.EventMonitor_KeyAdded error {0}", ex.Message);
+					return;
+				}
 
 				_availableKeys.Add (key);
 
