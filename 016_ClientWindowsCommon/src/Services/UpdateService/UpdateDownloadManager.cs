@@ -74,8 +74,16 @@ namespace Client.Windows.Common.Services.UpdateService
                             }
                             catch (Exception ex)
                             {
-                                File.Delete(currentFilePath);
+                                try
+                                {
+                                    File.Delete(currentFilePath);
+                                }
+                                catch (Exception)
+                                {
+                                }
                                 tcs.TrySetException(ex);
+                                OnDownloadVersionCompleted(new DownloadVersionCompletedEventArgs(false, e.Cancelled, releaseVersionInfo, currentFilePath, ex));
+                                return;
                             }
                             OnDownloadVersionCompleted(new DownloadVersionCompletedEventArgs(e.Error==null, e.Cancelled, releaseVersionInfo, currentFilePath, e.Error));
                             tcs.TrySetResult(new DownloadVersionResult(e.Error==null, e.Cancelled, releaseVersionInfo, currentFilePath, e.Error));
