@@ -79,7 +79,10 @@ namespace ContentService.Bundles
             var stream = _mainBundle.ReadFile(pathToFile);
             // Tracked so Close can shut it; callers should not rely on the stream after the reader
             // is closed.
-            _openedStreams.Add(stream);
+            lock (_openedStreams)
+            {
+                _openedStreams.Add(stream);
+            }
 
             return stream;
         }
@@ -94,12 +97,15 @@ namespace ContentService.Bundles
         {
             MetricsAggregator.Increment("Internal: Bundle Close");
 
-            _openedStreams.ForEach(s =>
+            lock (_openedStreams)
             {
-                s.Close();
-            });
+                _openedStreams.ForEach(s =>
+                {
+                    s.Close();
+                });
 
-            _openedStreams.Clear();
+                _openedStreams.Clear();
+            }
 
             _openedBundles.ForEach(b =>
             {
