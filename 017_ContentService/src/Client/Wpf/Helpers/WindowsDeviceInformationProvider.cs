@@ -184,6 +184,8 @@ namespace Client.Wpf.Helpers
                     return "x86";
                 case MachineInformationManager.CpuArchitectureType.Mips:
                     return "MIPS";
+                case MachineInformationManager.CpuArchitectureType.Alpha:
+                    return "Alpha";
                 case MachineInformationManager.CpuArchitectureType.PowerPc:
                     return "PowerPC";
                 case MachineInformationManager.CpuArchitectureType.Arm:
@@ -298,12 +300,13 @@ namespace Client.Wpf.Helpers
             #region Nested type: CpuArchitectureType
             public enum CpuArchitectureType
             {
-                X86,
-                Mips,
-                PowerPc,
-                Arm,
-                Ia64,
-                X64
+                X86 = 0,
+                Mips = 1,
+                Alpha = 2,
+                PowerPc = 3,
+                Arm = 5,
+                Ia64 = 6,
+                X64 = 9
             }
             #endregion
             #region Nested type: DeviceFormfactorType
@@ -599,7 +602,7 @@ namespace Client.Wpf.Helpers
                         return DeviceFormfactorType.Transformer;
                 }
                 // Reached only when PCSystemType matched none of Desktop, AppliancePc, Workstation
-                // or Slate. The metric counts only when it returns exactly 1.
+                // or Slate. The metric reports slate mode by returning 0.
                 if (IsConvertibleSlateMode())
                 {
                     return DeviceFormfactorType.Transformer;
@@ -690,7 +693,7 @@ namespace Client.Wpf.Helpers
             private static bool IsConvertibleSlateMode()
             {
                 // system metric constant: SM_CONVERTIBLESLATEMODE == 8195
-                return Win32Native.GetSystemMetrics(Win32Native.SystemMetricType.SmConvertibleSlateMode) == 1;
+                return Win32Native.GetSystemMetrics(Win32Native.SystemMetricType.SmConvertibleSlateMode) == 0;
             }
 
             /// <summary>
