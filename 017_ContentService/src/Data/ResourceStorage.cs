@@ -130,8 +130,17 @@ namespace ContentService.Data
                 // loaded this way.
                 var size = stream.Length;
                 var bytes = new Byte[size];
-                // A single Read is assumed to fill the buffer; the return count is not checked.
-                stream.Read(bytes, 0, bytes.Length);
+                // Read repeats until the buffer is full or the stream ends.
+                var read = 0;
+                while (read < bytes.Length)
+                {
+                    var count = stream.Read(bytes, read, bytes.Length - read);
+                    if (count <= 0)
+                    {
+                        break;
+                    }
+                    read += count;
+                }
                 return bytes;
             }
         }
