@@ -212,9 +212,9 @@ namespace ContentService.Service.Tools
                     }
                 }
 
-                // The push results are stored only here. If nothing came back from the server, the
-                // success and failure lists are not recorded in this run.
-                if (removed.Count > 0 || added.Count > 0)
+                // The push results are stored only here, together with any pulled changes, even
+                // when nothing came back from the server.
+                if (removed.Count > 0 || added.Count > 0 || successedItems != null || failedItems != null)
                 {
                     ServiceLog.Debug("ChatUpdateTool. Update db");
                     await _chatMessagesRepository.SynchronizedFrom(removed.Select(ChatMessageItem.From), added.Select(ChatMessageItem.From), successedItems, failedItems, _profileAccountId, channelId, _generateEvents);
