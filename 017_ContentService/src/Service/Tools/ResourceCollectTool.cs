@@ -247,7 +247,7 @@ namespace ContentService.Service.Tools
 				}
 				catch (Exception e) {
 					MetricsAggregator.Increment(e);
-					ServiceLog.Debug("Resource {0} ({1}) request fail {2}", rref.EntityInfo.Kind, rref.Ref.Id, e.Message);
+					ServiceLog.Debug("Resource {0} ({1}) request fail {2}", rref.EntityInfo.Kind, rref.Ref?.Id, e.Message);
 				}
 			}
 		}
