@@ -48,7 +48,7 @@ namespace ContentService.Service.Tools
 			var state = await worker.GetState ();
 			// Only a completed download counts as available; any other state, including paused or
 			// failed, is unavailable.
-			return state == global::Portable.Core.Models.DownloadState.Completed ? BundleAvailableStatus.Available : BundleAvailableStatus.Unavailable;
+			return state == global::Portable.Core.Models.DownloadState.Complete ? BundleAvailableStatus.Available : BundleAvailableStatus.Unavailable;
 		}
 
 		private IBundlesRepository _bundles;
