@@ -178,9 +178,9 @@ namespace ContentService.Service.Workers
                             // small copy is always attempted.
                             if (step2)
                             {
-                                // File.Copy without overwrite throws if the small copy already
+                                // File.Copy with overwrite replaces a small copy that already
                                 // exists.
-                                File.Copy(path, target);
+                                File.Copy(path, target, true);
                             }
                         }
 
