@@ -19,8 +19,8 @@ namespace ContentService.Service
 
         public async Task TakeCareOf(params IDownloadWorker[] workers)
         {
-            // Mutex is owned by a thread, but the awaits below can resume on a different thread. A
-            // ReleaseMutex then made from a thread that does not own the mutex throws.
+            // Mutex is owned by a thread, so each Start below is waited on synchronously to keep
+            // the owning thread. A ReleaseMutex made from a thread that does not own the mutex throws.
             _guard.WaitOne();
             try
             {
@@ -44,7 +44,7 @@ namespace ContentService.Service
                     // A worker is only added to the list after its Start call completes. If Start
                     // throws, the remaining workers are not started, and the worker's handlers
                     // stay attached.
-                    await w.Start();
+                    w.Start().GetAwaiter().GetResult();
                     _workers.Add(w);
                 }
             }
@@ -62,7 +62,7 @@ namespace ContentService.Service
                 // StopAll waits on the same mutex again. That works because Mutex is reentrant for
                 // its owning thread. Any exception from stopping is swallowed, and when that
                 // happens the list is not cleared.
-                await StopAll();
+                StopAll().GetAwaiter().GetResult();
                 _workers.Clear();
             }
             catch (Exception)
@@ -82,7 +82,7 @@ namespace ContentService.Service
             {
                 foreach (var w in _workers)
                 {
-                    await w.Stop();
+                    w.Stop().GetAwaiter().GetResult();
                 }
             }
             catch (Exception)
