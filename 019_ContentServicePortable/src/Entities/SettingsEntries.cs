@@ -60,7 +60,9 @@ namespace ContentService.Portable.Entities
         public string Id { get { return AccessToken; } }
         public string ProfileId { get { return AccountId; } }
 
+        [JsonProperty]
         public string AccessToken { get; private set;}
+        [JsonProperty]
         public string AccountId { get; private set;}
     }
 }
