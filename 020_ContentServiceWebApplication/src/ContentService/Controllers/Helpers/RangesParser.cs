@@ -23,8 +23,8 @@ namespace ContentService.Controllers.Helpers
             switch ((range.From == null ? 0 : 1) * 2 + (range.To == null ? 0 : 1))
             {
                 case 1:
-                    From = 0; 
-                    To = range.To.Value;
+                    From = Math.Max(0, itemLength - range.To.Value); 
+                    To = _last;
                     break;
                 case 2:
                     From = range.From.Value;
