@@ -75,7 +75,7 @@ namespace ContentService.WebApplication.WebApi
         }
 
         // DELETE api/profiles/5
-        [AllowAnonymous]
+        [AuthorizedUser]
         public async Task<HttpResponseMessage> Delete(string profileId)
         {
             try
