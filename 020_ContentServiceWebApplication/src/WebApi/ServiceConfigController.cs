@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using ContentService.AppMetrics;
 using ContentService.Exceptions;
+using ContentService.WebApplication.WebApi.Tags;
 using Portable.Core.Models;
 
 namespace ContentService.WebApplication.WebApi
@@ -20,6 +21,7 @@ namespace ContentService.WebApplication.WebApi
             return config;
         }
 
+        [AuthorizedUser]
         [ActionName("proxy")]
         public async Task<ProxyConfig> PostProxyConfig([FromBody] ProxyConfig config)
         {
@@ -50,6 +52,7 @@ namespace ContentService.WebApplication.WebApi
             return config;
         }
 
+        [AuthorizedUser]
         [ActionName("wget")]
         public async Task<DownloadConfig> SetDownloadMethod([FromBody] DownloadConfig method)
         {
