@@ -48,6 +48,10 @@ namespace ContentService.WebApplication
                 throw new InvalidOperationException("web application already started");
             }
 
+            _stopSignal.Reset();
+            _initCompletionSignal.Reset();
+            _initFailureSignal.Reset();
+
             _instance = Task.Run((Action)(() =>
             {
                 try
