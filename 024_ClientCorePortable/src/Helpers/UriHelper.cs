@@ -389,7 +389,7 @@ namespace Client.Core.Portable.Helpers
         public static string EncodeString(string str)
         {
             // Null and empty strings pass through, because the escape call rejects null.
-            return !string.IsNullOrEmpty(str) ? Uri.EscapeUriString(str) : str;
+            return !string.IsNullOrEmpty(str) ? Uri.EscapeDataString(str) : str;
         }
     }
 }
