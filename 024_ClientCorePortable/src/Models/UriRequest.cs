@@ -130,9 +130,9 @@ namespace Client.Core.Portable.Models
             {
                 query = query.Substring(startIndex: 1);
             }
-            // Text after a second "=" is dropped ("a=b=c" gives a→b), "a" alone gives a→"", and a
+            // Only the first "=" separates key from value ("a=b=c" gives a→"b=c"), "a" alone gives a→"", and a
             // repeated key throws ArgumentException from ToDictionary.
-            return query.Split(new char[] { '&' }).Select(s => s.Split(new char[] { '=' })).Where(s => s.Any(sp => !string.IsNullOrEmpty(sp))).ToDictionary(s => s[0], s => s.Length > 1 ? s[1] : string.Empty);
+            return query.Split(new char[] { '&' }).Select(s => s.Split(new char[] { '=' }, 2)).Where(s => s.Any(sp => !string.IsNullOrEmpty(sp))).ToDictionary(s => s[0], s => s.Length > 1 ? s[1] : string.Empty);
         }
     }
 }
