@@ -60,7 +60,7 @@ namespace Client.Wpf.Helpers
                 Uri uri = null;
                 try
                 {
-                    uri = new Uri(match.Value);
+                    uri = new Uri(match.Value.StartsWith("www.") ? "http://" + match.Value : match.Value);
                 }
 
                 catch (UriFormatException) { }
