@@ -27,12 +27,11 @@ namespace Client.Wpf.Helpers
                 throw new ArgumentNullException("collection");
             }
 
-            // if the collection is empty return immediately
-            if (!(collection as IList<T> ?? collection.ToList()).Any())
+            // if the collection is empty and nothing is being replaced return immediately
+            if (!replace && !(collection as IList<T> ?? collection.ToList()).Any())
             {
-                // The input is materialized only to test for emptiness. An empty sequence raises
-                // no events and returns early, so Replace with an empty sequence leaves the
-                // current items in place.
+                // The input is materialized only to test for emptiness. An empty sequence added
+                // without replace raises no events and returns early.
                 return;
             }
 
@@ -65,8 +64,8 @@ namespace Client.Wpf.Helpers
         /// </summary>
         public void Replace(IEnumerable<T> collection)
         {
-            // Replace clears the list and refills it, but only when the new sequence has at least
-            // one item.
+            // Replace clears the list and refills it, leaving it empty when the new sequence is
+            // empty.
             AddRange(collection, true);
         }
         #endregion
