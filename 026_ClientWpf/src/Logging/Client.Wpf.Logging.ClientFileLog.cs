@@ -52,7 +52,8 @@ namespace Client.Wpf.Logging
                 {
                     // Write failures are swallowed so logging never throws into the caller; only
                     // an attached debugger notices.
-                    Debugger.Break();
+                    if (Debugger.IsAttached)
+                        Debugger.Break();
                 }
             }
         }
