@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Threading.Tasks;
-using Client.Wpf.Services.AuthManagerService;
+using static Client.Wpf.Services.AuthManagerService;
 
 namespace Client.Wpf.Services
 {
