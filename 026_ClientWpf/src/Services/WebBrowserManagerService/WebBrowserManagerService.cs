@@ -96,7 +96,9 @@ namespace Client.Wpf.Services.WebBrowserManagerService
             CefSharpSettings.WcfEnabled = true;
             var cSettings = new CefSettings()
             {
+#if DEBUG
                 RemoteDebuggingPort = debugPortNumber,
+#endif
                 LogSeverity = LogSeverity.Error,
                 BrowserSubprocessPath = subprocessPath,
                 LogFile = Path.Combine(appDataPath, logfileName),
@@ -572,7 +574,13 @@ namespace Client.Wpf.Services.WebBrowserManagerService
 
                                 mimeType = resourceResult.Properties.ContainsKey("type") ? (string)resourceResult.Properties["type"] : "application/octet-stream";
 
+                                var sourceStream = stream;
                                 ApplyModifications(mimeType, ref stream);
+                                if (!ReferenceEquals(stream, sourceStream))
+                                {
+                                    responseLength = stream.Length;
+                                    response.ResponseHeaders.Set("Content-Length", responseLength.ToString());
+                                }
 
                                 if (mimeType == "video/x-mpeg")
                                     mimeType = "video/mp4";
@@ -620,7 +628,7 @@ namespace Client.Wpf.Services.WebBrowserManagerService
                             var bytes = ms.ToArray();
 
                             // стрим с данными надо гдето закрыть :)
-                            string content = Encoding.Default.GetString(bytes);
+                            string content = Encoding.GetEncoding(28591).GetString(bytes);
 
                             // убираем у тегов audio атрибут type="audio/mpeg"
                             content = AudioTypeRegex.Replace(content, "");
@@ -629,7 +637,7 @@ namespace Client.Wpf.Services.WebBrowserManagerService
                             origStream.Close();
 
 
-                            origStream = new MemoryStream(Encoding.Default.GetBytes(content))
+                            origStream = new MemoryStream(Encoding.GetEncoding(28591).GetBytes(content))
                             {
                                 Position = 0
                             };
