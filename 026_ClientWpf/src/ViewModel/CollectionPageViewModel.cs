@@ -95,8 +95,8 @@ namespace Client.Wpf.ViewModel
 		private bool _isEmptyCollection;
 
 		/// <summary>
-		/// Parameterless form, passing null services; the main constructor reads
-		/// _contentClientService.EventMonitor, so this needs a usable service.
+		/// Parameterless form, passing null services; without a content service no lease events
+		/// are handled.
 		/// </summary>
 		public CollectionPageViewModel()
 			: this(new Uri("http://google.com"), null, null, null, null, null)
@@ -118,10 +118,13 @@ namespace Client.Wpf.ViewModel
 			Groups = new ObservableCollection<CollectionGroup>();
 			Title = Client.Wpf.Properties.Strings.PageCaptionCollection;
 			IsLoaded = false;
-			WeakEventManager<IContentServiceEventMonitor, LeaseChangedEventArgs>
-				.AddHandler(_contentClientService.EventMonitor, "LeaseAdded", EventMonitorOnLeaseAdded);
-			WeakEventManager<IContentServiceEventMonitor, LeaseChangedEventArgs>
-				.AddHandler(_contentClientService.EventMonitor, "LeaseRemoved", EventMonitorOnLeaseRemoved);
+			if (_contentClientService != null)
+			{
+				WeakEventManager<IContentServiceEventMonitor, LeaseChangedEventArgs>
+					.AddHandler(_contentClientService.EventMonitor, "LeaseAdded", EventMonitorOnLeaseAdded);
+				WeakEventManager<IContentServiceEventMonitor, LeaseChangedEventArgs>
+					.AddHandler(_contentClientService.EventMonitor, "LeaseRemoved", EventMonitorOnLeaseRemoved);
+			}
 			WeakEventManager<INotifyCollectionChanged, NotifyCollectionChangedEventArgs>
 				.AddHandler(_catalogLease, "CollectionChanged", _catalogLease_CollectionChanged);
 
@@ -637,7 +640,7 @@ namespace Client.Wpf.ViewModel
 				if (IsLoaded)
 				{
 					var group = Groups.FirstOrDefault();
-					var items = group.Items;
+					var items = group?.Items;
 					try
 					{
 						foreach (var lease in leases)
@@ -645,6 +648,11 @@ namespace Client.Wpf.ViewModel
 							CatalogItemDescription removed;
 							_catalogItems.TryRemove(lease.Id, out removed);
 							_catalogLease.Remove(lease);
+							if (items == null)
+							{
+								continue;
+							}
+
 							foreach (var item in items
 								.Where(i => i.CatalogItemDescription.Id == lease.Id)
 								.ToList())
@@ -655,7 +663,7 @@ namespace Client.Wpf.ViewModel
 					}
 					finally
 					{
-						group.ItemsView.Refresh();
+						group?.ItemsView.Refresh();
 					}
 					
 				}
