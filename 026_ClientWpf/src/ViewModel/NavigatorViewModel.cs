@@ -296,7 +296,7 @@ namespace Client.Wpf.ViewModel
             {
                 var i = index;
                 // History is an ObservableCollection, so it is changed on the UI dispatcher.
-                Application.Current.Dispatcher.Invoke(async () =>
+                await Application.Current.Dispatcher.Invoke<Task>(async () =>
                 {
                     await History[i].Close();
                     History.RemoveAt(i);
