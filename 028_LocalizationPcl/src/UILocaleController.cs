@@ -73,7 +73,7 @@ namespace LocalizationPcl
 
         public void SetLanguage(LanguageValue languageValue)
         {
-            LanguageToLocale(languageValue);
+            CultureInfo.CurrentUICulture = LanguageToLocale(languageValue);
             NotifyControls();
         }
 
