@@ -26,11 +26,11 @@ namespace WPF.PageView
 
         public static readonly DependencyProperty CurrentPageProperty =
             DependencyProperty.Register("CurrentPage", typeof(int), typeof(PageView),
-                new FrameworkPropertyMetadata());
+                new FrameworkPropertyMetadata((d, e) => ((PageView)d).CurrentPage = (int)e.NewValue));
 
         public static readonly DependencyProperty IsInEditModeProperty =
             DependencyProperty.Register("IsInEditMode", typeof(bool),
-                typeof(PageView), new FrameworkPropertyMetadata());
+                typeof(PageView), new FrameworkPropertyMetadata((d, e) => ((PageView)d).IsInEditMode = (bool)e.NewValue));
 
         #endregion
 
@@ -192,7 +192,7 @@ namespace WPF.PageView
             var newScaleX = Math.Min(Math.Max(MinScale, ScaleTransform.ScaleX * dx), MaxScale);
             var newScaleY = Math.Min(Math.Max(MinScale, ScaleTransform.ScaleY * dy), MaxScale);
 
-            var allFinished = new AutoResetEvent(false);
+            var allFinished = new TaskCompletionSource<bool>();
 
             {
                 var animX = GetAnimation(ScaleTransform.ScaleX, newScaleX);
@@ -205,7 +205,7 @@ namespace WPF.PageView
                     // pattern.
                     ScaleTransform.ScaleX = ScaleTransform.ScaleX;
                     ScaleTransform.BeginAnimation(ScaleTransform.ScaleXProperty, null);
-                    allFinished.Set();
+                    allFinished.TrySetResult(true);
                 };
                 ScaleTransform.BeginAnimation(ScaleTransform.ScaleXProperty, animX);
             }
@@ -216,7 +216,7 @@ namespace WPF.PageView
                 {
                     ScaleTransform.ScaleY = ScaleTransform.ScaleY;
                     ScaleTransform.BeginAnimation(ScaleTransform.ScaleYProperty, null);
-                    allFinished.WaitOne();
+                    await allFinished.Task;
 
                     ArrangePagesTransform(false);
 
@@ -362,6 +362,7 @@ namespace WPF.PageView
             {
                 var centerPage = Pages.ElementAtOrDefault(_currentPage);
                 centerPage?.ClearSelection();
+                _selectionRectTranslated = default(Rect);
                 _selectionStartPoint = point;
             }
         }
@@ -1152,7 +1153,12 @@ namespace WPF.PageView
             // The position where the menu opened is kept, so RemoveNote targets that point rather
             // than where the item is later clicked.
             _contextMenuPopupLastPosition = new Point(e.CursorLeft, e.CursorTop);
-            var selectedPage = _pages[_currentPage];
+            var selectedPage = _pages?.ElementAtOrDefault(_currentPage);
+            if (selectedPage == null)
+            {
+                e.Handled = true;
+                return;
+            }
             var pageViewItemContextMenuOpenSettings = new PageViewItemContextMenuOpenSettings(false);
             selectedPage.ContextMenuOpening(e.CursorLeft, e.CursorTop, pageViewItemContextMenuOpenSettings);
             RemoveNoteMenuItem.Visibility = pageViewItemContextMenuOpenSettings.RemoveNoteEnabled ? Visibility.Visible : Visibility.Collapsed;
