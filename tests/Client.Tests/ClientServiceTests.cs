@@ -169,6 +169,7 @@ namespace Client.Tests
             var client = await SignIn();
             client.AuthorizationProvider.Logout();
             await Assert.ThrowsAsync<ClientRestBaseException>(() => client.LeaseProvider.Get());
+            await Assert.ThrowsAsync<ClientRestBaseException>(() => client.ServiceProxyProvider.SetProxy(ProxyType.Http, "127.0.0.2", 3128, null, null));
 
             await Assert.ThrowsAnyAsync<ClientRestBaseException>(() => client.AuthorizationProvider.Authorize("wrong-token"));
             Assert.False(client.AuthorizationProvider.IsAuthorized);

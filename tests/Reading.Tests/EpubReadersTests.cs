@@ -126,6 +126,13 @@ namespace Reading.Tests
             Assert.Equal(1500.5, pars[1].EpubAudio.ClipBeginMs);
             Assert.Equal(3200, pars[1].EpubAudio.ClipEndMs);
             Assert.Equal("OEBPS/smil/c1.smil", Assert.Single(smils).Key);
+
+            // Seconds and clock values are read as milliseconds too.
+            files.Files["OEBPS/smil/c1.smil"] = "<smil xmlns=\"http://www.w3.org/ns/SMIL\" version=\"3.0\"><body>" +
+                "<par id=\"p1\"><text src=\"../text/c1.xhtml#s1\"/><audio src=\"../audio/c1.mp3\" clipBegin=\"1.5s\" clipEnd=\"0:00:03.2\"/></par></body></smil>";
+            var audio = Assert.Single(Assert.Single(await new EpubSmilsReader(files).ReadSmilsAsync(epub)).Value.Parallel).EpubAudio;
+            Assert.Equal(1500, audio.ClipBeginMs);
+            Assert.Equal(3200, audio.ClipEndMs);
         }
     }
 }

@@ -129,6 +129,7 @@ namespace Service.Tests
             Assert.Equal(HttpStatusCode.Unauthorized, (await signIn("wrong")).StatusCode);
             var auth = await signIn("pass-1");
             Assert.Equal(HttpStatusCode.OK, auth.StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await http.DeleteAsync("api/profiles/" + CloudFixture.AccountId)).StatusCode);
             http.DefaultRequestHeaders.Add("X-Access-Token", JsonConvert.DeserializeObject<AuthorizationResult>(await auth.Content.ReadAsStringAsync()).Token);
             Assert.True(JsonConvert.DeserializeObject<Profile>(await http.GetStringAsync("api/profiles/me")).HasPassword);
 

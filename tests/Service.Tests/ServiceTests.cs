@@ -123,6 +123,10 @@ namespace Service.Tests
                         var answer = await http.SendAsync(ranged);
                         Assert.Equal(HttpStatusCode.PartialContent, answer.StatusCode);
                         Assert.Equal("content", await answer.Content.ReadAsStringAsync());
+                        // A suffix range is the file's last bytes.
+                        var suffix = new HttpRequestMessage(HttpMethod.Get, ranged.RequestUri);
+                        suffix.Headers.Range = new RangeHeaderValue(null, 12);
+                        Assert.Equal("chapter1.txt", await (await http.SendAsync(suffix)).Content.ReadAsStringAsync());
                     }
                 }
                 finally
