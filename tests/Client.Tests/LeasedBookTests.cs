@@ -9,7 +9,7 @@ using Xunit;
 namespace Client.Tests
 {
     /// <summary>
-    /// Issue 8's purchased-book job: in this project because it needs the service on
+    /// The purchased-book job: in this project because it needs the service on
     /// http://localhost:60119 and the cloud stand-in that this collection starts.
     /// </summary>
     [Collection("Client")]
