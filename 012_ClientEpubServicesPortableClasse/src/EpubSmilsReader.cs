@@ -149,8 +149,8 @@ namespace Client.EpubServices.Portable.Classes
             var audio = new EpubAudio();
             string src = xElement.Attribute("src").Value;
             audio.Src = CombinePaths(directoryUri, src);
-            audio.ClipBeginMs = ConvertToSeconds(xElement.Attribute("clipBegin"));
-            audio.ClipEndMs = ConvertToSeconds(xElement.Attribute("clipEnd"));
+            audio.ClipBeginMs = ConvertToMilliseconds(xElement.Attribute("clipBegin"));
+            audio.ClipEndMs = ConvertToMilliseconds(xElement.Attribute("clipEnd"));
             return audio;
         }
 
@@ -159,7 +159,7 @@ namespace Client.EpubServices.Portable.Classes
         /// seconds) into milliseconds, so "12.5ms" gives 12.5 and "1.5s" gives 1500; an absent
         /// attribute gives 0.
         /// </summary>
-        private double ConvertToSeconds(XAttribute xAttribute)
+        private double ConvertToMilliseconds(XAttribute xAttribute)
         {
             if (xAttribute == null)
                 return 0;
