@@ -162,21 +162,21 @@ namespace ContentService.Service.Workers
 
                             var fi = new FileInfo(path);
 
-                            var step2 = true;
+                            var copyUnchanged = true;
                             // Files up to 92160 bytes (90 * 1024) are copied unchanged. Larger
                             // ones are resized to fit 320 x 320.
                             if (fi.Length > 90 * 1024)
                             {
                                 if (ImageUtils.ResizeImage(path, target, MaxImageWidth, MaxImageHeight))
                                 {
-                                    step2 = false;
+                                    copyUnchanged = false;
                                     ServiceLog.Debug("WebDownloadWorker {1} {0} resized", filenameOnly, Info.Kind);
                                 }
                             }
 
                             // This also covers a large image whose resize returned false, so a
                             // small copy is always attempted.
-                            if (step2)
+                            if (copyUnchanged)
                             {
                                 // File.Copy with overwrite replaces a small copy that already
                                 // exists.
