@@ -422,8 +422,7 @@ namespace Client.Windows.Common.DataProviders
 									var sw = new Stopwatch();
 									sw.Start();
 									// Получить длину
-									var fileProps2 = await GetBundleFileProperties(catId, bundle.Id, filePath, ks);
-									var fprops = fileProps2;
+									var fprops = await GetBundleFileProperties(catId, bundle.Id, filePath, ks);
 									sw.Restart();
 
 									var flength = (long)fprops["size"];
