@@ -52,7 +52,7 @@ namespace ContentService.WebApplication
             _initCompletionSignal.Reset();
             _initFailureSignal.Reset();
 
-            _instance = Task.Run((Action)(() =>
+            _instance = Task.Run(() =>
             {
                 try
                 {
@@ -72,7 +72,7 @@ namespace ContentService.WebApplication
                     _service.Log.Error("WebApp failure {0}", e);
                     _initFailureSignal.Set();
                 }
-            }));
+            });
         }
 
         public StartState GetStartupState()
