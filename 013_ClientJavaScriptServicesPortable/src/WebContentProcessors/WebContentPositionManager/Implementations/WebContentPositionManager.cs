@@ -152,7 +152,7 @@ namespace Client.JavaScriptServices.Portable.WebContentProcessors.WebContentPosi
 				throw new InvalidOperationException("WebContentPositionManager not started");
 			}
 
-			int? description = null;
+			int? pagesBefore = null;
 			var index = calculatingItem.UriNumber - 1;
 			lock (_listLocker)
 			{
@@ -163,13 +163,13 @@ namespace Client.JavaScriptServices.Portable.WebContentProcessors.WebContentPosi
 					// subtracting its own PageCount gives the pages that come before it. For
 					// example, with documents of 10 and 7 pages, the second entry holds 17 and 7,
 					// which gives 10.
-					description = (d.TotalPagesCount - d.PageCount);
+					pagesBefore = (d.TotalPagesCount - d.PageCount);
 				}
 			}
 
-			if (description != null)
+			if (pagesBefore != null)
 			{
-				var previousPageCount = description.Value;
+				var previousPageCount = pagesBefore.Value;
 				return await _webCountingPagesProcessor.AddAndCalculateItemAsync(previousPageCount, calculatingItem, cancellationToken);
 			}
 			else
@@ -599,13 +599,13 @@ namespace Client.JavaScriptServices.Portable.WebContentProcessors.WebContentPosi
 			private async Task<int> LoadAndColumnizeAsync(Uri uri, CancellationToken cancellationToken)
 			{
 				var tcs = new TaskCompletionSource<int>();
-				EventHandler<WebColumnizerDoneEventArgs> columninzerDoneHandler = (sender, args) =>
+				EventHandler<WebColumnizerDoneEventArgs> columnizerDoneHandler = (sender, args) =>
 				{
 					tcs.TrySetResult(args.PageCount);
 				};
 				// The handler is attached before the page loads and the columnizer starts, so a
 				// Columnized event raised early still completes tcs.
-				_webContentColumnizer.Columnized += columninzerDoneHandler;
+				_webContentColumnizer.Columnized += columnizerDoneHandler;
 				await _offScreenBrowser.LoadPageAsync(uri, cancellationToken);
 				cancellationToken.ThrowIfCancellationRequested();
 
