@@ -909,11 +909,11 @@ namespace Client.Windows.Common.DataProviders
 			private string _filePath;
 			private long _length;
 			private KeySource _keySource;
-			private ObbetroDataProvider _adp;
+			private ObbetroDataProvider _dataProvider;
 
-			public BundlePartialDataProvider(ObbetroDataProvider dp, string catalogId, string bundleId, long length, string filePath, KeySource keySource)
+			public BundlePartialDataProvider(ObbetroDataProvider dataProvider, string catalogId, string bundleId, long length, string filePath, KeySource keySource)
 			{
-				_adp = dp;
+				_dataProvider = dataProvider;
 				_catalogId = catalogId;
 				_bundleId = bundleId;
 				_filePath = filePath;
@@ -925,7 +925,7 @@ namespace Client.Windows.Common.DataProviders
 			{
 				// Blocks the calling thread until the decrypted part is ready, because the stream
 				// interface is synchronous.
-				return Task.Factory.StartNew(() => _adp.GetBundleFileDataPartial(_catalogId, _bundleId, _filePath, from, to, _keySource).Result).Result;
+				return Task.Factory.StartNew(() => _dataProvider.GetBundleFileDataPartial(_catalogId, _bundleId, _filePath, from, to, _keySource).Result).Result;
 			}
 
 			public long Length
