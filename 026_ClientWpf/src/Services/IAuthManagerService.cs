@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Threading.Tasks;
-using static Client.Wpf.Services.AuthManagerService;
 
 namespace Client.Wpf.Services
 {
