@@ -75,7 +75,7 @@ namespace Client.Tests
         /// Sign-in as the shell does it: the cloud's sign-in page, the code, the token, then the
         /// profile on the service and its session token.
         /// </summary>
-        private static async Task<IContentClientService> SignIn()
+        internal static async Task<IContentClientService> SignIn()
         {
             CloudFixture.Compose();
             var client = Mvx.Resolve<IContentClientService>();

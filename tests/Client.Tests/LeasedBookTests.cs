@@ -1,5 +1,4 @@
 using System;
-using System.Net;
 using System.Threading.Tasks;
 using Client.Windows.Common.DataProviders;
 using Client.Windows.Common.Services;
@@ -22,12 +21,7 @@ namespace Client.Tests
         [Fact]
         public async Task LeasedBookWithoutLicenceIsSentToItsDownloadPage()
         {
-            CloudFixture.Compose();
-            var client = Mvx.Resolve<IContentClientService>();
-            var request = (HttpWebRequest)WebRequest.Create(client.OAuth2.GetAuthUri());
-            request.AllowAutoRedirect = false;
-            using (var response = (HttpWebResponse)await request.GetResponseAsync())
-                await client.OAuth2.RequestToken(client.OAuth2.TryParseCodeUri(response.Headers[HttpResponseHeader.Location]).Code);
+            var client = await ClientServiceTests.SignIn();
             await client.ProfileProvider.ForceUpdate(client.AuthorizationProvider.Profile.AccountId);
             await client.LeaseProvider.SetLeaseAvailable("lease-1", true);
             var data = Mvx.Resolve<IDataProviderService>();
