@@ -17,12 +17,12 @@ namespace PelmeMex
 		RouteBuilder IdRoot 			=> new RouteBuilder(Root("IdRoot", "http://id.content.example"));
 		RouteBuilder StorageRoot 		=> new RouteBuilder(Root("StorageRoot", "http://storage.content.example/api"));
 		RouteBuilder StatRoot		 	=> new RouteBuilder(Root("StatRoot", "http://stats.content.example/api"));
+		RouteBuilder SocialRoot         => new RouteBuilder(Root("SocialRoot", "http://social.content.example/api"));
+
 		/// <summary>
 		/// The cloud roots are settings of the program's config file (appSettings), these values the defaults.
 		/// </summary>
 		static string Root(string name, string defaultValue) => System.Configuration.ConfigurationManager.AppSettings[name] ?? defaultValue;
-
-		RouteBuilder SocialRoot         => new RouteBuilder(Root("SocialRoot", "http://social.content.example/api"));
 
 		public string Catalog() => DistributionRoot.RouteTo("catalog");
 		public string Catalog(string id) => DistributionRoot.RouteTo("catalog").OnlyThat(id);
