@@ -628,7 +628,7 @@ namespace Client.Wpf.Services.WebBrowserManagerService
                             var bytes = ms.ToArray();
 
                             // стрим с данными надо гдето закрыть :)
-                            string content = Encoding.GetEncoding(28591).GetString(bytes);
+                            string content = Encoding.GetEncoding("iso-8859-1").GetString(bytes);
 
                             // убираем у тегов audio атрибут type="audio/mpeg"
                             content = AudioTypeRegex.Replace(content, "");
@@ -637,7 +637,7 @@ namespace Client.Wpf.Services.WebBrowserManagerService
                             origStream.Close();
 
 
-                            origStream = new MemoryStream(Encoding.GetEncoding(28591).GetBytes(content))
+                            origStream = new MemoryStream(Encoding.GetEncoding("iso-8859-1").GetBytes(content))
                             {
                                 Position = 0
                             };
