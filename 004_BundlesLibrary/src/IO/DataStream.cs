@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using BundlesLibrary.Constants;
+using BundlesLibrary.Misc;
 using BundlesLibrary.Specification;
 
 namespace BundlesLibrary.IO
@@ -47,10 +48,7 @@ namespace BundlesLibrary.IO
 
 			var header = new byte[Magic.Length + sizeof(int)];
 			stream.Seek(0, SeekOrigin.Begin);
-			int total = 0;
-			int read;
-			while (total < header.Length && (read = stream.Read(header, total, header.Length - total)) > 0)
-				total += read;
+			int total = stream.ReadFully(header);
 			for (int i = 0; i < Magic.Length; i++)
 			{
 				if (total != header.Length || header[i] != Magic[i])

@@ -43,6 +43,18 @@ namespace BundlesLibrary.Misc
 		public delegate void CopyStreamCallback(long transferred, long expected);
 
 		/// <summary>
+		/// Читает в buffer, пока он не заполнится или поток не кончится; возвращает число прочитанных байт.
+		/// </summary>
+		public static int ReadFully(this Stream source, byte[] buffer)
+		{
+			int total = 0;
+			int read;
+			while (total < buffer.Length && (read = source.Read(buffer, total, buffer.Length - total)) > 0)
+				total += read;
+			return total;
+		}
+
+		/// <summary>
 		/// Копирует не более size байт из source в destination, возвращает число скопированных байт.
 		/// </summary>
 		public static long CopyStreamTo(this Stream source, Stream destination, long size, CopyStreamCallback callback)

@@ -72,11 +72,7 @@ namespace BundlesLibrary.Misc
 			structure = default(T);
 			stream.Seek(offset, SeekOrigin.Begin);
 			var buffer = new byte[size];
-			int total = 0;
-			int read;
-			while (total < size && (read = stream.Read(buffer, total, size - total)) > 0)
-				total += read;
-			if (total != size)
+			if (stream.ReadFully(buffer) != size)
 				return false;
 			structure = SpecialStructureConverter.FromBytes<T>(buffer, size, size)[0];
 			return true;
