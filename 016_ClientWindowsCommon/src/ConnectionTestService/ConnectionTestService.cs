@@ -120,8 +120,9 @@ namespace Client.Windows.Common.ConnectionTestService
             catch (WebException ex)
             {
                 var response = ex.Response as HttpWebResponse;
-                online = response != null && response.StatusCode != HttpStatusCode.ProxyAuthenticationRequired;
-                if (response != null && response.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
+                var proxyNeedsAuthorization = response != null && response.StatusCode == HttpStatusCode.ProxyAuthenticationRequired;
+                online = response != null && !proxyNeedsAuthorization;
+                if (proxyNeedsAuthorization)
                     ProxyNeedAuthorization?.Invoke(this, EventArgs.Empty);
                 else if (response == null && IsProxyActive &&
                          (ex.Status == WebExceptionStatus.ConnectFailure || ex.Status == WebExceptionStatus.ProxyNameResolutionFailure))
