@@ -149,11 +149,16 @@ namespace Service.Tests
 
         /// <summary>
         /// A message added to a tracked channel reaches the cloud's channel on the next sync, and so does its removal.
+        /// A newer message synced before in another tracked channel doesn't hide the channel's older messages.
         /// </summary>
         [Fact]
         public Task ChatMessageAndItsRemovalReachTheCloudChannel() => Serve(async http =>
         {
             http.DefaultRequestHeaders.Add("X-Access-Token", await SignIn(http));
+            var trackNotes = new HttpRequestMessage(new HttpMethod("PATCH"), "api/chat/set_track/channel-notes") { Content = Json(new PostChatChannelTrackingRequest { Enabled = true }) };
+            Assert.True((await http.SendAsync(trackNotes)).IsSuccessStatusCode);
+            Assert.True((await http.PostAsync("api/chat/messages/channel-notes", Json(new PostChatCreateMessagesRequest { Body = "A note" }))).IsSuccessStatusCode);
+            Assert.True((await http.PostAsync("api/chat/force_update", Json(new PostChatForceUpdateRequest { TrackingChannelsUpdate = true }))).IsSuccessStatusCode);
             var track = new HttpRequestMessage(new HttpMethod("PATCH"), "api/chat/set_track/channel-1") { Content = Json(new PostChatChannelTrackingRequest { Enabled = true }) };
             Assert.True((await http.SendAsync(track)).IsSuccessStatusCode);
             var added = await http.PostAsync("api/chat/messages/channel-1", Json(new PostChatCreateMessagesRequest { Body = "Hello, group" }));
@@ -173,6 +178,8 @@ namespace Service.Tests
             };
             var message = await synced();
             Assert.Equal(new[] { "channel-1", "Hello, group" }, new[] { message.Channel, message.Body });
+            var group = await http.PostAsync("api/chat/get_messages/channel-1", Json(new PostChatChannelMessagesRequest()));
+            Assert.Contains(JsonConvert.DeserializeObject<ChannelMessage[]>(await group.Content.ReadAsStringAsync()), m => m.Id == "message-1");
             Assert.Null(message.DeletedAt);
 
             Assert.True((await http.DeleteAsync("api/chat/messages/" + id)).IsSuccessStatusCode);

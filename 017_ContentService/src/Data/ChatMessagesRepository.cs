@@ -145,13 +145,14 @@ namespace ContentService.Data
         #region Methods
 
         /// <summary>
-        /// This returns null when the table is empty or no message has a date. Marker messages are
-        /// included in the result.
+        /// This returns null when the channel holds no message or none has a date. Marker messages
+        /// are included in the result.
         /// </summary>
-        public async Task<DateTime?> GetMaximumUpdateAsync()
+        public async Task<DateTime?> GetMaximumUpdateAsync(string channelId)
         {
             var allMessages = await _table.SelectAll();
             return allMessages
+                .Where(m => m.Channel == channelId)
                 .Select(m => m.UpdatedAt)
                 .Max();
         }

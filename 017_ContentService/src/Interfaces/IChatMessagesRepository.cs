@@ -25,9 +25,9 @@ namespace ContentService.Interfaces
         Task<IEnumerable<ChatMessageItem>> GetAll(string channelId, string contentUri = null, string withBody = null);
 
         /// <summary>
-        /// Null when no message has an update time.
+        /// Null when no message of the channel has an update time.
         /// </summary>
-        Task<DateTime?> GetMaximumUpdateAsync();
+        Task<DateTime?> GetMaximumUpdateAsync(string channelId);
 
         Task<ChatSynchedValues> GetNotSynchedValues();
 

@@ -180,9 +180,9 @@ namespace ContentService.Service.Tools
                     failedItems = response.Create.Errors.Select(s => s.Id).Union(response.Delete.Errors.Select(s => s.Id)).Union(response.Update.Errors.Select(s => s.Id));
                 }
 
-                // The pull is incremental: only messages changed after the newest local update
-                // time are requested. A null date is passed through as-is.
-                var date = await _chatMessagesRepository.GetMaximumUpdateAsync();
+                // The pull is incremental: only messages changed after the channel's newest local
+                // update time are requested. A null date is passed through as-is.
+                var date = await _chatMessagesRepository.GetMaximumUpdateAsync(channelId);
                 ServiceLog.Debug($"ChatUpdateTool. Get messages for {channelId}. Max date: {date?.ToString() ?? "no date"} ");
 
                 var messages = await _api.GetMessages(channelId, date);
