@@ -113,6 +113,27 @@ namespace Containers.Tests
                 Assert.True(System.Threading.Monitor.TryEnter(provider.SyncRoot));
                 System.Threading.Monitor.Exit(provider.SyncRoot);
                 Assert.NotNull(await provider.GetBundleAttributeAsync(BundleAttribute.Public, default(System.Threading.CancellationToken), null));
+
+                // The listing holds the lock while it runs; an entry stream closes the wrapped one.
+                var probe = new LockProbe { SyncRoot = provider.SyncRoot };
+                Assert.Equal(Names.Length, (await provider.GetEntryListAsync(default(System.Threading.CancellationToken), probe)).Length);
+                Assert.Equal(new[] { false, false, false }, probe.Free);
+                var stream = provider.CreateDataEntryStream(entry, BundleAccessMode.Read);
+                stream.Dispose();
+                Assert.False(stream.CanRead);
+            }
+        }
+
+        private class LockProbe : IProgress<BundlesLibrary.Specification.IDataItemDescription<BundlesLibrary.Specification.IEntryInformation>>
+        {
+            public object SyncRoot;
+            public readonly System.Collections.Generic.List<bool> Free = new System.Collections.Generic.List<bool>();
+
+            public void Report(BundlesLibrary.Specification.IDataItemDescription<BundlesLibrary.Specification.IEntryInformation> value)
+            {
+                Free.Add(System.Threading.Monitor.TryEnter(SyncRoot));
+                if (Free[Free.Count - 1])
+                    System.Threading.Monitor.Exit(SyncRoot);
             }
         }
     }

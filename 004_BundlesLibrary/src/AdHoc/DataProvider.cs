@@ -354,10 +354,7 @@ namespace BundlesLibrary.AdHoc
 		/// <returns>Полный список записей в пакете.</returns>
 		public override Task<BundlesLibrary.Specification.IEntryInformation[]> GetEntryListAsync(CancellationToken cancellationToken, IProgress<IDataItemDescription<IEntryInformation>> progress)
 		{
-			// The lock covers only the call that starts the task, not the work the task does
-			// afterwards.
-			lock (_syncRoot)
-				return _dataProvider.GetEntryListAsync(cancellationToken, progress);
+			return Task.Run(() => { lock (_syncRoot) return _dataProvider.GetEntryListAsync(cancellationToken, progress).GetAwaiter().GetResult(); });
 		}
 
 		/// <summary>
@@ -516,6 +513,14 @@ namespace BundlesLibrary.AdHoc
 			{
 				lock(_syncRoot)
 					_sourceStream.Write(buffer, offset, count);
+			}
+
+			protected override void Dispose(bool disposing)
+			{
+				if (disposing)
+					lock (_syncRoot)
+						_sourceStream.Dispose();
+				base.Dispose(disposing);
 			}
 		}
 	}
