@@ -96,14 +96,16 @@ namespace BundlesLibrary.IO
 			// may start in between.
 			CheckNone();
 
+			var claimed = false;
 			return Task.Factory.StartNew(() =>
 			{
 				CheckNoneAndChangeState(DataStreamV1State.GettingEntryAttribute);
+				claimed = true;
 				return GetEntryAttributeInternal((EntryInformation)entryInformation, cancellationToken, progress);
 			}, TaskCreationOptions.LongRunning)
 				.ContinueWith((task, o) =>
 				{
-					ResetState();
+					if (claimed) ResetState();
 					return task.Result;
 				}, null, TaskContinuationOptions.ExecuteSynchronously);
 		}
@@ -127,15 +129,17 @@ namespace BundlesLibrary.IO
 		{
 			CheckNone();
 
+			var claimed = false;
 			return Task.Factory.StartNew(() =>
 			{
 				CheckNoneAndChangeState(DataStreamV1State.GettingEntryList);
+				claimed = true;
 				// Cancellation is not passed to the table load here; only progress is reported.
 				return LoadEntryTable(_offsetToStream, structure => structure.Flags != TableEntryStructure.BundleEntryFlag.Deleted, CancellationToken.None, progress);
 			}, TaskCreationOptions.LongRunning)
 				.ContinueWith((task, o) =>
 				{
-					ResetState();
+					if (claimed) ResetState();
 					return task.Result;
 				}, null, TaskContinuationOptions.ExecuteSynchronously);
 		}
@@ -161,14 +165,16 @@ namespace BundlesLibrary.IO
 
 			CheckNone();
 
+			var claimed = false;
 			return Task.Factory.StartNew(() =>
 			{
 				CheckNoneAndChangeState(DataStreamV1State.AppendingEntry);
+				claimed = true;
 				return AppendEntryInternal(entryPath, cancellationToken, progress);
 			}, TaskCreationOptions.LongRunning)
 				.ContinueWith((task, o) =>
 				{
-					ResetState();
+					if (claimed) ResetState();
 					return task.Result;
 				}, null, TaskContinuationOptions.ExecuteSynchronously);
 		}
@@ -208,16 +214,18 @@ namespace BundlesLibrary.IO
 			// The structure is captured before the task runs, so the task reads the offsets as
 			// they stood at call time.
 			TableEntryStructure tableEntryStructure = bundleEntryInformation.TableEntryStructure;
+			var claimed = false;
 			return Task.Factory.StartNew(() =>
 			{
 				CheckNoneAndChangeState(DataStreamV1State.GettingBundleAttribute);
+				claimed = true;
 				byte[] attribute;
 				TryReadAttribute(tableEntryStructure, BundleAttributeToAttribute(bundleAttribute), out attribute, cancellationToken, progress);
 				return attribute;
 			}, TaskCreationOptions.LongRunning)
 				.ContinueWith((task, o) =>
 				{
-					ResetState();
+					if (claimed) ResetState();
 					return task.Result;
 				},
 					null, TaskContinuationOptions.ExecuteSynchronously);
@@ -260,12 +268,14 @@ namespace BundlesLibrary.IO
 
 			CheckNone();
 
+			var claimed = false;
 			return Task.Factory.StartNew(() =>
 			{
 				CheckNoneAndChangeState(DataStreamV1State.SetupBundleAttrubute);
+				claimed = true;
 				WriteBlockData(null, bundleEntryInformation, BundleAttributeToAttribute(bundleAttribute), attributes, 0, attributes.Length, cancellationToken, progress);
 			}, TaskCreationOptions.LongRunning)
-				.ContinueWith((task, o) => ResetState(), null, TaskContinuationOptions.ExecuteSynchronously);
+				.ContinueWith((task, o) => { if (claimed) ResetState(); }, null, TaskContinuationOptions.ExecuteSynchronously);
 		}
 
 		public override void SetEntryAttribute(IEntryInformation entryInformation, byte[] attributes)
@@ -295,12 +305,14 @@ namespace BundlesLibrary.IO
 
 			CheckNone();
 
+			var claimed = false;
 			return Task.Factory.StartNew(() =>
 			{
 				CheckNoneAndChangeState(DataStreamV1State.SetupEntryAttributes);
+				claimed = true;
 				WriteBlockData(null, (EntryInformation)entryInformation, AttributeType.EntryAttributeOrBundlePublicData, attributes, 0, attributes.Length, cancellationToken, progress);
 			}, TaskCreationOptions.LongRunning)
-				.ContinueWith((task, o) => ResetState(), null, TaskContinuationOptions.ExecuteSynchronously);
+				.ContinueWith((task, o) => { if (claimed) ResetState(); }, null, TaskContinuationOptions.ExecuteSynchronously);
 		}
 
 		public override void DeleteEntry(IEntryInformation entryInformation)
@@ -333,9 +345,11 @@ namespace BundlesLibrary.IO
 
 			CheckNone();
 
+			var claimed = false;
 			return Task.Factory.StartNew(() =>
 			{
 				CheckNoneAndChangeState(DataStreamV1State.DeletingEntry);
+				claimed = true;
 				var tableEntryStructure = new TableEntryStructure(TableEntryStructure.BundleEntryFlag.Deleted);
 				// Unlike the blocking overload, this one does not check for a negative slot offset
 				// before writing.
@@ -343,7 +357,7 @@ namespace BundlesLibrary.IO
 			}, TaskCreationOptions.LongRunning)
 				.ContinueWith((task, o) =>
 				{
-					ResetState();
+					if (claimed) ResetState();
 					if (progress != null)
 					{
 						// The only progress report, sent once after completion with default
