@@ -900,6 +900,7 @@ namespace Client.Wpf.ViewModel
                             Strings.DialogMessageNoKeys);
                         return false;
                     }
+                }
 
                     try
                     {
@@ -960,7 +961,6 @@ namespace Client.Wpf.ViewModel
                         UserInteractionService.ShowMessageAsync(Strings.DialogMessageCaption, message);
                         return false;
                     }
-                }
             }
             return true;
         }
