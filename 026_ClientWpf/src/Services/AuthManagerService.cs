@@ -112,10 +112,10 @@ namespace Client.Wpf.Services
                 try
                 {
                     // A successful Authorize raises OnStateChanged, whose handler saves settings
-                    // with SiteSession set to null, so the session is read after that save.
+                    // with SiteSession set to null, so the session is read before that save.
+                    var siteSession = Settings.Default.SiteSession;
                     await _contentClientService.AuthorizationProvider.Authorize(authToken);
 
-                  var siteSession = Settings.Default.SiteSession;
                   if(siteSession!=null)
                   {
                     _dataProviderService.HttpDataProvider.PeltenoSiteSession = siteSession;
