@@ -9,7 +9,7 @@ namespace Client.Wpf.Helpers
     /// Mirrors four settings from the settings service and notifies bound screens when the service
     /// reports a change.
     /// </summary>
-    internal class SettingsViewHelper : ISettingsViewHelper
+    internal class SettingsViewHelper : ISettingsViewHelper, INotifyPropertyChanged
     {
         private readonly ISettingsService _settingsService;
         private bool _readOnlyMode;
