@@ -131,8 +131,9 @@ namespace Containers.Tests
 
             public void Report(BundlesLibrary.Specification.IDataItemDescription<BundlesLibrary.Specification.IEntryInformation> value)
             {
-                Free.Add(System.Threading.Monitor.TryEnter(SyncRoot));
-                if (Free[Free.Count - 1])
+                var free = System.Threading.Monitor.TryEnter(SyncRoot);
+                Free.Add(free);
+                if (free)
                     System.Threading.Monitor.Exit(SyncRoot);
             }
         }

@@ -178,9 +178,9 @@ namespace Service.Tests
             };
             var message = await synced();
             Assert.Equal(new[] { "channel-1", "Hello, group" }, new[] { message.Channel, message.Body });
+            Assert.Null(message.DeletedAt);
             var group = await http.PostAsync("api/chat/get_messages/channel-1", Json(new PostChatChannelMessagesRequest()));
             Assert.Contains(JsonConvert.DeserializeObject<ChannelMessage[]>(await group.Content.ReadAsStringAsync()), m => m.Id == "message-1");
-            Assert.Null(message.DeletedAt);
 
             Assert.True((await http.DeleteAsync("api/chat/messages/" + id)).IsSuccessStatusCode);
             Assert.NotNull((await synced()).DeletedAt);
